@@ -1,0 +1,69 @@
+using Android.Net;
+using DriverNavigationApp.Interfaces;
+using DriverNavigationApp.Models;
+using Xamarin.Forms;
+
+namespace driverNavigationApp.Android
+{
+    public class NetworkConnection : INetworkStatus
+    {  
+        /// <summary>
+        /// Returns true if any of three checks sees a connection: the active network, the mobile
+        /// network or Wi-Fi.
+        /// </summary>
+        public bool getNetworkConnectionStatus()
+        {
+            bool bl2 = false;
+            ConnectivityManager connectivityManager = (ConnectivityManager)Forms.Context.ApplicationContext.GetSystemService(global::Android.Content.Context.ConnectivityService);
+            NetworkInfo networkInfo = connectivityManager.ActiveNetworkInfo;
+            if (networkInfo != null && networkInfo.IsConnected)
+            {
+                bl2 = true;
+            }
+            // GetNetworkInfo gives null for a network type the device lacks. The ?. makes that
+            // count as not connected.
+            if (connectivityManager.GetNetworkInfo(ConnectivityType.Mobile)?.GetState() == NetworkInfo.State.Connected)
+            {
+                bl2 = true;
+            }
+            if (connectivityManager.GetNetworkInfo(ConnectivityType.Wifi).GetState() == NetworkInfo.State.Connected)
+            {
+                bl2 = true;
+            }
+            return bl2;
+        }
+
+        /// <summary>
+        /// Checks Wi-Fi only, whichever network is currently active.
+        /// </summary>
+        public bool getWIFIConnectionStatus()
+        {
+            bool bl2 = false;
+            ConnectivityManager connectivityManager = (ConnectivityManager)Forms.Context.ApplicationContext.GetSystemService(global::Android.Content.Context.ConnectivityService);
+            NetworkInfo networkInfo = connectivityManager.ActiveNetworkInfo;
+
+            if (connectivityManager.GetNetworkInfo(ConnectivityType.Wifi).GetState() == NetworkInfo.State.Connected)
+            {  
+                bl2 = true;
+            }
+            return bl2;
+        }
+
+        /// <summary>
+        /// Checks the mobile network only. A device without one reports false.
+        /// </summary>
+        public bool getConnectionStatus()
+        {
+            bool bl2 = false;
+            ConnectivityManager connectivityManager = (ConnectivityManager)Forms.Context.ApplicationContext.GetSystemService(global::Android.Content.Context.ConnectivityService);
+            NetworkInfo networkInfo = connectivityManager.ActiveNetworkInfo;
+
+            if (connectivityManager.GetNetworkInfo(ConnectivityType.Mobile)?.GetState() == NetworkInfo.State.Connected)
+            {  
+                bl2 = true;
+            }
+            return bl2;
+        }
+
+    }
+}

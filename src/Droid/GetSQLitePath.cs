@@ -1,0 +1,32 @@
+using System;
+using DriverNavigationApp.Interfaces;
+
+namespace driverNavigationApp.Droid
+{
+    public class GetSQLitePath: IGetSQLitePath
+    {
+        /// <summary>
+        /// Returns the path of dbFileName inside the app's personal folder. The file is never
+        /// created here; the two checks only log whether it already exists.
+        /// </summary>
+        string IGetSQLitePath.GetSQLitePath(string dbFileName)
+        {
+            var sqliteFilename = dbFileName;
+
+            string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+
+            var conn = System.IO.Path.Combine(documentsPath,sqliteFilename);
+
+            if (!System.IO.File.Exists(conn))
+            {
+                Console.WriteLine("No DB file to load - creating DB");
+            }
+
+            if (System.IO.File.Exists(conn))
+            {
+                Console.WriteLine("DB exists GetConnectionCountry");
+            }
+            return conn;
+        }
+    }
+}
