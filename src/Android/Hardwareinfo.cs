@@ -8,6 +8,8 @@ using DriverNavigationApp.Models;
 using Plugin.Permissions.Abstractions;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(driverNavigationApp.Android.Hardwareinfo))]
+
 
 namespace driverNavigationApp.Android
 {

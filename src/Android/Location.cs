@@ -1,3 +1,5 @@
+[assembly: Xamarin.Forms.Dependency(typeof(driverNavigationApp.Android.location))]
+
 namespace driverNavigationApp.Android
 {
     using DriverNavigationApp.Interfaces;
@@ -31,7 +33,6 @@ namespace driverNavigationApp.Android
     using Plugin.Permissions;
     using Plugin.Permissions.Abstractions;
     using DriverNavigationApp.AppService;
-    using DriverNavigationApp.Services;
 
     /// <summary>
     /// Binds to locationService for location updates. isBound records whether a binding is held.
@@ -133,6 +134,7 @@ namespace driverNavigationApp.Android
                             line.Add(new LatLng(theLeg.end_location.lat, theLeg.end_location.lng));
                         }
                     }
+                    mapChangeNotificatior.routeLine = line;
                     // MapRendererDroid.allWay gets the decoded overview polyline of the first
                     // route only.
                     Services.MapRendererDroid.allWay = decodePoly(googleData.routes[0].overview_polyline.points);

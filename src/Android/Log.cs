@@ -10,6 +10,8 @@ using DriverNavigationApp.Interfaces;
 using DriverNavigationApp.Models;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(driverNavigationApp.Android.Log))]
+
 namespace driverNavigationApp.Android
 {
     /// <summary>

@@ -3,6 +3,8 @@ using DriverNavigationApp.Interfaces;
 using DriverNavigationApp.Models;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(driverNavigationApp.Android.NetworkConnection))]
+
 namespace driverNavigationApp.Android
 {
     public class NetworkConnection : INetworkStatus

@@ -16,6 +16,8 @@ using AndroidNotification = Android.Support.V4.App.NotificationCompat;
 using static Android.Support.V4.App.NotificationCompat;
 using Xamarin;
 
+[assembly: Xamarin.Forms.Dependency(typeof(driverNavigationApp.Android.localNotification))]
+
 namespace driverNavigationApp.Android
 {
     /// <summary>

@@ -1,6 +1,8 @@
 using System;
 using DriverNavigationApp.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(driverNavigationApp.Droid.GetSQLitePath))]
+
 namespace driverNavigationApp.Droid
 {
     public class GetSQLitePath: IGetSQLitePath

@@ -13,6 +13,8 @@ using DriverNavigationApp.AppService;
 using DriverNavigationApp.Models;
 using DriverNavigationApp.AppService.languageResourses;
 
+[assembly: ExportRenderer(typeof(MyMap), typeof(driverNavigationApp.Android.Services.MapRendererDroid))]
+
 namespace driverNavigationApp.Android.Services
 {
 	/// <summary>

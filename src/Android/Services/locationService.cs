@@ -404,7 +404,7 @@ namespace driverNavigationApp.Android.Services
 		/// that stays beyond RadiusLeave over repeated fixes counts as a departure and switches
 		/// back to light.
 		/// </summary>
-		public void DistanceToTargetCheck(Location currentCoordinates)
+		public void DistanceToTargetCheck(global::Android.Locations.Location currentCoordinates)
 		{
 			int firedPointsCount = 0;
 			int enterFence_number = 0;
@@ -497,7 +497,7 @@ namespace driverNavigationApp.Android.Services
 		/// latitude, using the 6378135 m and 6356750 m semi-axes. The result is in metres; about
 		/// 111 km per degree of latitude near the equator.
 		/// </summary>
-		private double DistanceBetween(Location first, jobPoint second)
+		private double DistanceBetween(global::Android.Locations.Location first, jobPoint second)
 		{
 			//http://stackoverflow.com/questions/11663684/calculate-distance-between-two-coordinates-in-c-sharp-android
 
@@ -524,7 +524,7 @@ namespace driverNavigationApp.Android.Services
 			return System.Math.Sqrt(sqkm / ls) * c;
 		}
 
-		public async void SendLog(Location currentLocation)
+		public async void SendLog(global::Android.Locations.Location currentLocation)
 		{
 			try
 			{

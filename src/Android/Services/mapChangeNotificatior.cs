@@ -1,5 +1,4 @@
 using Android.Gms.Maps.Model;
-using DriverNavigationApp.Services;
 using DriverNavigationApp.Views;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

@@ -5,6 +5,8 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.TimePicker), typeof(driverNavigationApp.Droid.Renderer.payCustomTimePicker))]
+
 namespace driverNavigationApp.Droid.Renderer
 {
     /// <summary>

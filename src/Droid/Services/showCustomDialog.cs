@@ -3,7 +3,6 @@ using DriverNavigationApp.Interfaces;
 using Xamarin.Forms;
 using AndroidHUD;
 using Java.Lang;
-using DriverNavigationApp.AppService.CustomExceptions;
 using Android.Content;
 using Android.Widget;
 using DriverNavigationApp.AppService.languageResourses;

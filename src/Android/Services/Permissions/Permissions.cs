@@ -16,7 +16,7 @@ namespace driverNavigationApp.Android.Services.Permissions
     /// Runs one permission check or request at a time. Each call reports only the permission it was
     /// asked about; the other fields keep their defaults.
     /// </summary>
-    public class Permissions
+    public class Permissions : IPermissions
     {
         bool Lock = false;
         public Permissions()
