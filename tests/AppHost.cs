@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using DriverNavigationApp.Models;
 using SQLite;
@@ -24,7 +26,7 @@ namespace DriverNavigationApp.Tests
             Environment.SetEnvironmentVariable("DIRECTIONS_URL", Server.DirectionsUrl);
         }
 
-        public static string Files => Path.Combine(Root, "files");
+        public static string Files => Path.Combine(Root, "Documents");
         public static string DatabasePath => Path.Combine(Files, "DriverNavigationApp.db3");
 
         /// <summary>A fresh install: no stored rows, no logs, no requests; then the app's launch.</summary>
@@ -43,9 +45,29 @@ namespace DriverNavigationApp.Tests
             lock (Server.Requests) Server.Requests.Clear();
             Server.FailDispatch = null;
             App.status = ""; App.ActivePage = ""; App.appSettings = null; App.PushToken = "";
-            App.onSitelAutoDetect = false; App.POBAutodetected = false;
+            App.onSitelAutoDetect = false; App.POBAutodetected = false; App.SecondsToShow = 30000;
+            // A new process: the map renderers of earlier runs no longer listen.
+            typeof(driverNavigationApp.Android.Services.mapChangeNotificatior).GetField("regionProprtyChanged", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, (PropertyChangedEventHandler)delegate { });
+            driverNavigationApp.Android.Services.MapRendererDroid.allWay = null;
             return (FormsApplicationActivity)Host.Launch(typeof(driverNavigationApp.Android.MainActivity).Assembly, Root);
         }
+
+        /// <summary>The app started again on the same device, as after the process ended, with rows stored meanwhile.</summary>
+        public static FormsApplicationActivity Restart(params object[] rows)
+        {
+            Host.Kill();
+            Seed(rows);
+            return (FormsApplicationActivity)Host.Start();
+        }
+
+        public static void Seed(params object[] rows)
+        {
+            using (var db = new SQLiteConnection(DatabasePath))
+                foreach (var row in rows) db.InsertOrReplace(row);
+        }
+
+        public static int Requests(string path) => Server.RequestsTo(path).Count;
 
         /// <summary>Waits for work the app left running on other threads.</summary>
         public static bool WaitFor(Func<bool> condition, int ms = 5000)

@@ -134,10 +134,10 @@ namespace driverNavigationApp.Android
                             line.Add(new LatLng(theLeg.end_location.lat, theLeg.end_location.lng));
                         }
                     }
-                    mapChangeNotificatior.routeLine = line;
                     // MapRendererDroid.allWay gets the decoded overview polyline of the first
                     // route only.
                     Services.MapRendererDroid.allWay = decodePoly(googleData.routes[0].overview_polyline.points);
+                    mapChangeNotificatior.routeLine = line;
                 }
                 counter++;
             });

@@ -73,12 +73,9 @@ namespace driverNavigationApp.Android
             {
                 lock (locker)
                 {
-                    int dayOfYearToday = DateTime.Now.DayOfYear;
-                    int dayofLastLog = System.IO.File.GetLastWriteTime(file1).DayOfYear;
-                    // Only day of year is compared, so rotation happens when the day number rises;
-                    // across a year boundary (365 to 1) the difference is negative and no rotation
-                    // occurs.
-                    if (dayOfYearToday - dayofLastLog > 0)
+                    DateTime dayToday = DateTime.Now.Date;
+                    DateTime dayofLastLog = System.IO.File.GetLastWriteTime(file1).Date;
+                    if (dayToday > dayofLastLog)
                     {
                         dataMove();
                     }
@@ -148,9 +145,9 @@ namespace driverNavigationApp.Android
             {
                 lock (locker)
                 {
-                    int dayOfYearToday = DateTime.Now.DayOfYear;
-                    int dayofLastLog = System.IO.File.GetLastWriteTime(file1).DayOfYear;
-                    if (dayOfYearToday - dayofLastLog > 0)
+                    DateTime dayToday = DateTime.Now.Date;
+                    DateTime dayofLastLog = System.IO.File.GetLastWriteTime(file1).Date;
+                    if (dayToday > dayofLastLog)
                     {
                         dataMove();
                     }
@@ -201,8 +198,7 @@ namespace driverNavigationApp.Android
             }
         }
         /// <summary>
-        /// Keeps only the last 50000 space-separated tokens of log1; the update field is never
-        /// reset, so a second call builds on the text from the first.
+        /// Keeps only the last 50000 space-separated tokens of log1.
         /// </summary>
         public void checkSize()
         {
@@ -210,6 +206,7 @@ namespace driverNavigationApp.Android
             string[] lines = File.ReadAllText(file1).Split(' ');
             if (lines.Length >= 50000)
             {
+                update = "";
                 for (var i = lines.Length - 50000; i < lines.Length; i++)
                 {
                     update = update + lines[i] + " ";

@@ -36,7 +36,8 @@ namespace driverNavigationApp.Android
 
         private Log writeLog = new Log();
         /// <summary>
-        /// Tag for the full wake lock. It is acquired in OnResume and released in OnDestroy.
+        /// Tag for the full wake lock. It is acquired in OnResume and released in OnDestroy; it is
+        /// not reference-counted, so one release frees it however often it was acquired.
         /// </summary>
         private string TAG = "com.ixnelio.DriverNavigationApp.WAKE_LOCK_TAG";
         private string session { get; set; }
@@ -121,6 +122,7 @@ namespace driverNavigationApp.Android
             PowerManager pm = (PowerManager)GetSystemService(PowerService);
             // Full wake lock keeps the screen and CPU on while the activity is in front.
             wakeLock = pm.NewWakeLock(WakeLockFlags.Full, TAG);
+            wakeLock.SetReferenceCounted(false);
             // Screen size is stored in density-independent units: 1080 px at density 3.0 gives
             // 360.
             App.screenHeigh = (int)(Resources.DisplayMetrics.HeightPixels / Resources.DisplayMetrics.Density);
@@ -293,8 +295,8 @@ namespace driverNavigationApp.Android
             Console.WriteLine("OnResume TEST");
             writeLog.addRecord("MainActivity.cs¦Location app is moving into foreground");
             App.status = "Active";
-            // Acquire runs on every resume but release happens only in OnDestroy. A wake lock is
-            // reference-counted by default, so each resume adds a hold.
+            // Acquire runs on every resume but release happens only in OnDestroy; the lock is not
+            // reference-counted, so repeated resumes hold it once.
             wakeLock.Acquire();
             if (App.ActivePage.Equals("Job screen"))
             {

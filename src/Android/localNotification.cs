@@ -93,9 +93,8 @@ namespace driverNavigationApp.Android
             notificationIntent.PutExtra("title", title);
             PendingIntent pIntent = PendingIntent.GetBroadcast(Forms.Context, messageCounter, notificationIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarmManager = (AlarmManager)Forms.Context.GetSystemService(Context.AlarmService);
-            // Unlike the methods below, this adds SendNotificationSeconds with no * 1000. Since
-            // ElapsedRealtime is in milliseconds, a value of 30 fires after 30 ms.
-            alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime() + (long)SendNotificationSeconds, pIntent);
+            // SendNotificationSeconds is in seconds and ElapsedRealtime in milliseconds.
+            alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime() + (long)SendNotificationSeconds * 1000, pIntent);
             // Dictionary.Add throws if this type is already scheduled, after the alarm has already
             // been set.
             localNotificationList.Add(type, pIntent);

@@ -118,7 +118,7 @@ namespace Android.OS
             public void Acquire() => Holds = counted ? Holds + 1 : 1;
             public void Release()
             {
-                if (Holds == 0) throw new InvalidOperationException("WakeLock under-locked " + Tag);
+                if (counted && Holds == 0) throw new InvalidOperationException("WakeLock under-locked " + Tag);
                 Holds = counted ? Holds - 1 : 0;
             }
         }

@@ -45,15 +45,17 @@ namespace StandIn
         public static string ResourcesDir => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static string ExternalStorage => Path.Combine(Root, "sdcard");
-        public static string FilesDir => Path.Combine(Root, "files");
+        /// <summary>The app's own files: SpecialFolder.Personal, which .NET finds as $HOME/Documents.</summary>
+        public static string FilesDir => Path.Combine(Root, "Documents");
 
-        /// <summary>A new device: fresh state, the app's manifest read, the files folder as HOME.</summary>
+        /// <summary>A new device: fresh state, the app's manifest read, its folder as HOME.</summary>
         public static void Reset(string root)
         {
             Root = root;
             Directory.CreateDirectory(FilesDir);
             Directory.CreateDirectory(Path.Combine(ExternalStorage, "download"));
-            Environment.SetEnvironmentVariable("HOME", FilesDir);
+            Environment.SetEnvironmentVariable("HOME", Root);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, ".config"));
             Notifications.Clear(); Alarms.Clear(); PlayedSounds.Clear(); Dialogs.Clear(); CanvasOps.Clear();
             WakeLocks.Clear(); Preferences.Clear(); Granted.Clear();
             Clock = 0; GrantOnRequest = false;
@@ -102,7 +104,7 @@ namespace StandIn
     /// <summary>The host's part: launches the app and passes it the device's events.</summary>
     public static class Host
     {
-        internal static readonly List<Activity> Activities = new List<Activity>();
+        public static readonly List<Activity> Activities = new List<Activity>();
         internal static readonly List<Service> Services = new List<Service>();
         internal static readonly List<(IServiceConnection connection, Service service)> Bindings = new List<(IServiceConnection, Service)>();
         internal static Application.AppContextImpl AppContext;
@@ -173,13 +175,13 @@ namespace StandIn
             Activities.Remove(activity);
         }
 
-        /// <summary>Saves the activity's state, destroys it and creates it again with that state.</summary>
-        public static Activity Recreate()
+        /// <summary>Pauses the activity, saves its state, destroys it and creates it again with that state.</summary>
+        public static Activity Recreate(bool resume = true)
         {
             var old = Current;
             var state = new Android.OS.Bundle();
+            if (old.Resumed) old.OnPause();
             old.OnSaveInstanceState(state);
-            old.OnPause();
             Destroy(old);
             var activity = (Activity)Activator.CreateInstance(old.GetType());
             activity.Intent = old.Intent;
@@ -188,7 +190,7 @@ namespace StandIn
             activity.OnCreate(state);
             activity.OnRestoreInstanceState(state);
             activity.OnPostCreate(state);
-            activity.OnResume();
+            if (resume) activity.OnResume();
             return activity;
         }
 

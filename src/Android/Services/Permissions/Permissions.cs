@@ -33,8 +33,6 @@ namespace driverNavigationApp.Android.Services.Permissions
                 {
                     await Task.Delay(1000);
                 }
-                // Lock is cleared only on the success path. After an exception it stays set, and
-                // every later call waits in the loop above indefinitely.
                 Lock = true;
                 DependencyService.Get<IReadFiles>().addRecord("login.cs¦Enter Permission check");
                 permissionsStatus myPermissions = new permissionsStatus();
@@ -85,6 +83,7 @@ namespace driverNavigationApp.Android.Services.Permissions
             } catch (Exception e)
             {
                 DependencyService.Get<IReadFiles>().addRecord("login.cs¦Permission Error: " + e);
+                Lock = false;
                 // Callers get null rather than a status object whenever an exception occurs.
                 return null;
             }
