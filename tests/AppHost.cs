@@ -49,6 +49,7 @@ namespace DriverNavigationApp.Tests
             // A new process: the map renderers of earlier runs no longer listen.
             typeof(driverNavigationApp.Android.Services.mapChangeNotificatior).GetField("regionProprtyChanged", BindingFlags.Static | BindingFlags.NonPublic)
                 .SetValue(null, (PropertyChangedEventHandler)delegate { });
+            typeof(driverNavigationApp.Android.Services.mapChangeNotificatior).GetField("_routeLine", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             driverNavigationApp.Android.Services.MapRendererDroid.allWay = null;
             return (FormsApplicationActivity)Host.Launch(typeof(driverNavigationApp.Android.MainActivity).Assembly, Root);
         }

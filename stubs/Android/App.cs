@@ -68,6 +68,11 @@ namespace Android.App
         /// <summary>The device answers at once with its current answer.</summary>
         public void RequestPermissions(string[] permissions, int requestCode)
         {
+            if (Phone.PermissionDialogShowing)
+            {
+                OnRequestPermissionsResult(requestCode, new string[0], new Content.PM.Permission[0]);
+                return;
+            }
             var results = permissions.Select(p =>
             {
                 if (Phone.GrantOnRequest) lock (Phone.Sync) Phone.Granted.Add(p);

@@ -28,6 +28,8 @@ namespace StandIn
         public static HashSet<string> Granted = new HashSet<string>();
         /// <summary>What the user answers to a permission request.</summary>
         public static bool GrantOnRequest;
+        /// <summary>A permission dialog is already up: Android answers a new request with empty arrays.</summary>
+        public static bool PermissionDialogShowing;
         public static string PackageName, VersionName;
         public static int VersionCode;
         public static List<string> ManifestPermissions = new List<string>();
@@ -58,7 +60,7 @@ namespace StandIn
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, ".config"));
             Notifications.Clear(); Alarms.Clear(); PlayedSounds.Clear(); Dialogs.Clear(); CanvasOps.Clear();
             WakeLocks.Clear(); Preferences.Clear(); Granted.Clear();
-            Clock = 0; GrantOnRequest = false;
+            Clock = 0; GrantOnRequest = false; PermissionDialogShowing = false;
             Release = "8.1.0"; SdkInt = 27; HasMobile = true; MobileConnected = false; WifiConnected = true;
             HasPlayServices = true; GpsEnabled = true; NetworkLocationEnabled = true;
             var manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Properties", "AndroidManifest.xml"));
@@ -137,6 +139,7 @@ namespace StandIn
             foreach (var a in Activities.ToList()) Destroy(a);
             foreach (var s in Services.ToList()) s.OnDestroy();
             Services.Clear(); Bindings.Clear(); Activities.Clear();
+            Android.Gms.Location.LocationServices.FusedLocationApi.Forget(null);
         }
 
         internal static void StartActivity(Type type, Intent intent)

@@ -145,12 +145,13 @@ namespace Xamarin.Forms.Platform.Android
         public void LoadApplication(Application application)
         {
             Application.Current = application;
-            Render(application.MainPage);
-            application.DescendantAdded += (s, e) => { if (e.Element is VisualElement v) Render(v); };
+            Render(application.MainPage, true);
+            application.DescendantAdded += (s, e) => Render(e.Element, false);
             application.MainPage.SendAppearing();
         }
 
-        void Render(Element element)
+        /// <summary>DescendantAdded names each new descendant, so only the first render walks the children.</summary>
+        void Render(Element element, bool withChildren)
         {
             var type = element is VisualElement ? Registrar.Registered.GetHandlerType(element.GetType()) : null;
             if (type != null && typeof(IVisualElementRenderer).IsAssignableFrom(type))
@@ -160,7 +161,8 @@ namespace Xamarin.Forms.Platform.Android
                 lock (Renderers) Renderers.Add(renderer);
                 renderer.SetElement((VisualElement)element);
             }
-            foreach (var child in ((IElementController)element).LogicalChildren.ToList()) Render(child);
+            if (withChildren)
+                foreach (var child in ((IElementController)element).LogicalChildren.ToList()) Render(child, true);
         }
     }
 }

@@ -106,7 +106,8 @@ namespace Android.Gms.Location
         }
 
         public void RemoveLocationUpdates(GoogleApiClient client, ILocationListener listener) { lock (requests) requests.RemoveAll(r => r.listener == listener); }
-        internal void Forget(GoogleApiClient client) { lock (requests) requests.RemoveAll(r => r.client == client); }
+        /// <summary>Drops the client's requests; null drops all, as when the app's process dies.</summary>
+        internal void Forget(GoogleApiClient client) { lock (requests) requests.RemoveAll(r => client == null || r.client == client); }
         public IReadOnlyList<ILocationListener> Listeners { get { lock (requests) return requests.Select(r => r.listener).ToList(); } }
         public LocationRequest RequestOf(ILocationListener listener) { lock (requests) return requests.FirstOrDefault(r => r.listener == listener).request; }
     }

@@ -197,12 +197,20 @@ namespace Plugin.Permissions
             return task;
         }
 
+        /// <summary>The answer as Android gives it: a result for each permission named in it.</summary>
         public void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
         {
             if (requestCode != RequestCode || pending == null) return;
+            var results = new Dictionary<Permission, PermissionStatus>();
+            for (int i = 0; i < permissions.Length; i++)
+            {
+                var permission = groups.FirstOrDefault(g => g.Value.Contains(permissions[i])).Key;
+                if (asked.Contains(permission) && !results.ContainsKey(permission))
+                    results[permission] = grantResults[i] == Android.Content.PM.Permission.Granted ? PermissionStatus.Granted : PermissionStatus.Denied;
+            }
             var done = pending;
             pending = null;
-            done.TrySetResult(asked.ToDictionary(p => p, Status));
+            done.TrySetResult(results);
         }
     }
 }
