@@ -93,8 +93,8 @@ namespace Android.App
         internal void DeliverNewIntent(Intent intent) { Intent = intent; OnNewIntent(intent); }
     }
 
-    public enum StartCommandResult { NotSticky = 2, Sticky = 1 }
-    [Flags] public enum StartCommandFlags { None = 0, Redelivery = 1, Retry = 2 }
+    public enum StartCommandResult { Sticky = 1 }
+    [Flags] public enum StartCommandFlags { None = 0 }
 
     public abstract class Service : ContextWrapper
     {
@@ -108,7 +108,7 @@ namespace Android.App
     {
         /// <summary>The running app's task, while one of its activities lives.</summary>
         public IList<AppTask> AppTasks => Host.Activities.Any(a => !a.IsFinishing)
-            ? new List<AppTask> { new AppTask { TaskInfo = new RecentTaskInfo { TopActivity = new ComponentName { PackageName = Phone.PackageName, ClassName = Host.Current.GetType().FullName } } } }
+            ? new List<AppTask> { new AppTask { TaskInfo = new RecentTaskInfo { TopActivity = new ComponentName { PackageName = Phone.PackageName } } } }
             : new List<AppTask>();
 
         public void GetMemoryInfo(MemoryInfo info)

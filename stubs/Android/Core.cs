@@ -35,8 +35,9 @@ namespace Java.IO
     }
 }
 
-namespace Java.Security { public class KeyStore : Java.Lang.Object { } }
-namespace Java.Interop { public class JniEnvironment { } }
+// Namespaces the app names in usings and calls nothing from.
+namespace Java.Security { internal class Placeholder { } }
+namespace Java.Interop { internal class Placeholder { } }
 
 namespace Android.Runtime
 {
@@ -84,7 +85,7 @@ namespace Android.OS
         }
     }
 
-    public enum BuildVersionCodes { Lollipop = 21, M = 23, N = 24, O = 26, OMr1 = 27 }
+    public enum BuildVersionCodes { M = 23 }
 
     public static class SystemClock
     {
@@ -96,7 +97,7 @@ namespace Android.OS
         public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(Phone.ExternalStorage);
     }
 
-    public enum WakeLockFlags { Partial = 1, Full = 26 }
+    public enum WakeLockFlags { Full = 26 }
 
     public class PowerManager : Java.Lang.Object
     {
@@ -133,7 +134,6 @@ namespace Android.Content
     public class ComponentName : Java.Lang.Object
     {
         public string PackageName { get; set; }
-        public string ClassName { get; set; }
     }
 
     public interface IServiceConnection
@@ -210,7 +210,7 @@ namespace Android.Content
             }
             Host.Bindings.Add((connection, running));
             var binder = running.OnBind(service);
-            connection.OnServiceConnected(new ComponentName { PackageName = Phone.PackageName, ClassName = service.ComponentType.FullName }, binder);
+            connection.OnServiceConnected(new ComponentName { PackageName = Phone.PackageName }, binder);
             return true;
         }
 

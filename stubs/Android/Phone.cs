@@ -150,6 +150,7 @@ namespace StandIn
                 running.DeliverNewIntent(intent);
                 return;
             }
+            Console.WriteLine("ActivityManager: START " + type.Name);
             var activity = (Activity)Activator.CreateInstance(type);
             activity.Intent = intent;
             activity.IsTaskRoot = Activities.All(a => a.IsFinishing);

@@ -180,7 +180,7 @@ namespace Android.Graphics.Drawables
     }
 }
 
-namespace Android.Graphics.Drawables.Shapes { public class OvalShape : Java.Lang.Object { } }
+namespace Android.Graphics.Drawables.Shapes { internal class Placeholder { } }
 
 namespace Android.Media
 {
@@ -237,7 +237,7 @@ namespace Android.Net
     }
 }
 
-namespace Android.Net.Wifi { public class WifiManager : Java.Lang.Object { } }
+namespace Android.Net.Wifi { internal class Placeholder { } }
 
 namespace Android.Telephony
 {

@@ -25,7 +25,6 @@ namespace Xamarin.Forms
     public static class Forms
     {
         public static Android.Content.Context Context { get; private set; }
-        public static bool IsInitialized { get; private set; }
 
         /// <summary>Sets the platform services and registers the renderers and dependencies of the loaded assemblies.</summary>
         public static void Init(Android.Content.Context activity, Android.OS.Bundle bundle)
@@ -34,7 +33,6 @@ namespace Xamarin.Forms
             Device.PlatformServices = new AndroidPlatformServices();
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
-            IsInitialized = true;
         }
 
         class SystemResources : ISystemResourcesProvider
@@ -171,8 +169,8 @@ namespace Xamarin
 {
     public static class FormsMaps
     {
-        public static bool IsInitialized { get; private set; }
-        public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle) => IsInitialized = true;
+        /// <summary>Nothing to set up: the stand-in map needs no Play services key.</summary>
+        public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle) { }
     }
 }
 

@@ -177,5 +177,6 @@ namespace Android.Gms.Maps.Model
     }
 }
 
-namespace Android.Gms.Gcm { public class GcmReceiver : Java.Lang.Object { } }
-namespace Android.Gms.Gcm.Iid { public class InstanceIDListenerService : Java.Lang.Object { } }
+// Namespaces the app names in usings and calls nothing from.
+namespace Android.Gms.Gcm { internal class Placeholder { } }
+namespace Android.Gms.Gcm.Iid { internal class Placeholder { } }

@@ -94,29 +94,29 @@ namespace AndroidHUD
         public string Kind { get; private set; }
         public bool IsShowing => CurrentDialog != null;
         public Dialog CurrentDialog { get; private set; }
-        Action clickCallback, cancelCallback;
+        Action clickCallback;
 
-        void Show(string kind, Context context, string status, string header, string body, int progress, Action click, Action cancel)
+        void Show(string kind, Context context, string status, string header, string body, int progress, Action click)
         {
             lock (sync)
             {
                 Kind = kind; Status = status; Header = header; Body = body; Progress = progress;
-                clickCallback = click; cancelCallback = cancel;
+                clickCallback = click;
                 if (CurrentDialog == null) CurrentDialog = new HudDialog(context, this);
             }
         }
 
         public void Show(Context context, string status = null, string header = null, int progress = -1, MaskType maskType = MaskType.Black, TimeSpan? timeout = null, Action clickCallback = null, bool centered = true, Action cancelCallback = null)
-            => Show("status", context, status, header, null, progress, clickCallback, cancelCallback);
+            => Show("status", context, status, header, null, progress, clickCallback);
 
         public void ShowJobReceived(Context context, string status, string header, string body, int progress, MaskType maskType, TimeSpan? timeout, Action clickCallback)
-            => Show("job", context, status, header, body, progress, clickCallback, null);
+            => Show("job", context, status, header, body, progress, clickCallback);
 
         public void ShowErrorWithStatus(Context context, string status, MaskType maskType, TimeSpan? timeout, Action clickCallback)
-            => Show("error", context, status, null, null, -1, clickCallback, null);
+            => Show("error", context, status, null, null, -1, clickCallback);
 
         public void ShowSuccessWithStatus(Context context, string status, MaskType maskType, TimeSpan? timeout, Action clickCallback)
-            => Show("success", context, status, null, null, -1, clickCallback, null);
+            => Show("success", context, status, null, null, -1, clickCallback);
 
         public void setTimer(int ms) => Timer = ms;
 
@@ -128,7 +128,7 @@ namespace AndroidHUD
             lock (sync)
             {
                 Status = Header = Body = Kind = null;
-                clickCallback = cancelCallback = null;
+                clickCallback = null;
                 CurrentDialog = null;
             }
         }
@@ -144,8 +144,8 @@ namespace AndroidHUD
 
 namespace Plugin.Permissions.Abstractions
 {
-    public enum Permission { Unknown, Calendar, Camera, Contacts, Location, Microphone, Phone, Photos, Reminders, Sensors, Sms, Storage }
-    public enum PermissionStatus { Denied, Disabled, Granted, Restricted, Unknown }
+    public enum Permission { Unknown, Contacts, Location, Phone, Storage }
+    public enum PermissionStatus { Denied, Granted, Unknown }
 }
 
 namespace Plugin.Permissions
