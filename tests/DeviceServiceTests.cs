@@ -82,9 +82,9 @@ namespace DriverNavigationApp.Tests
             Assert.True(notification.chekIfKeyExist("a"));
             notification.cleanLastNotification("a");
             Assert.False(notification.chekIfKeyExist("a"));
-            Host.AdvanceClock(2000);
-            Assert.Equal("Reminder b", Phone.Notifications[0].Title);
             Phone.Notifications.Clear();
+            Host.AdvanceClock(2000);
+            Assert.Empty(Phone.Notifications);
             Host.AdvanceClock(58000);
             Assert.Equal("Reminder b", Phone.Notifications[0].Title);
 
@@ -92,6 +92,10 @@ namespace DriverNavigationApp.Tests
             notification.cleanNotificationList();
             Assert.False(notification.chekIfKeyExist("later"));
             Assert.Empty(Phone.Alarms);
+
+            Host.Kill();
+            Host.TapNotification(0);
+            Assert.Equal("Body b", Assert.IsType<driverNavigationApp.Android.MainActivity>(Host.Current).Intent.GetStringExtra("message"));
         }
 
         static Android.Widget.Button DialogButton(int id) => Phone.Dialogs.Last().ContentView.FindViewById<Android.Widget.Button>(id);
@@ -207,7 +211,7 @@ namespace DriverNavigationApp.Tests
             AppHost.Launch();
             var audio = DependencyService.Get<IPlayAudio>();
             foreach (var name in new[] { "tick.mp3", "swoosh", "arrived_AUTO.mp3", "POB_Auto_Detected.mp3", "unknown.mp3" }) audio.PlaySound(name);
-            Assert.Equal(new[] { "tickS", "sweepS", "Arrive_SetAutoS", "NotificationArrivedS" }, Phone.PlayedSounds);
+            Assert.Equal(new[] { "tickS", "sweepS", "Arrive_SetAutoS", "POB_SetAutoS" }, Phone.PlayedSounds);
         }
 
         [Fact]

@@ -83,6 +83,8 @@ namespace DriverNavigationApp.Tests
             Assert.Equal("?origin=51.5,-0.1&destination=51.6,-0.2&sensor=false&waypoints=51.6,-0.2|", Uri.UnescapeDataString(AppHost.Server.RequestsTo("directions/json")[0].Query));
             var overview = MapRendererDroid.allWay.Points.Select(p => (Math.Round(p.Latitude, 5), Math.Round(p.Longitude, 5))).ToList();
             Assert.Equal(new[] { (51.5, -0.1), (51.55, -0.15), (51.6, -0.2), (51.6, -0.2), (51.6, -0.2) }, overview);
+            var firstLeg = mapChangeNotificatior.routeLine.Points.Take(6).Select(p => (Math.Round(p.Latitude, 5), Math.Round(p.Longitude, 5)));
+            Assert.Equal(new[] { (51.5, -0.1), (51.5, -0.1), (51.55, -0.15), (51.55, -0.15), (51.6, -0.2), (51.6, -0.2) }, firstLeg);
             Assert.Equal(12, mapChangeNotificatior.routeLine.Points.Count);
             var map = ((Android.Gms.Maps.MapView)activity.Renderers.OfType<MapRendererDroid>().Last().Control).Map;
             Assert.Contains(map.Polylines, p => p.Color == Android.Graphics.Color.Aqua.ToArgb() && p.Points.Count == 2);
@@ -149,6 +151,13 @@ namespace DriverNavigationApp.Tests
             Assert.True(AppHost.WaitFor(() => AppHost.Log.Contains("POB Auto-initiated COUNTER WAS CANCELLED")));
             Assert.DoesNotContain(AppHost.Server.RequestsTo("api/message"), r => r.Body.Contains("POB-AUTO"));
             Assert.True(AppHost.WaitFor(() => AppHost.Server.RequestsTo("api/trackLog").Any(r => r.Body.Contains("\"leftFence\":1.0"))));
+
+            // A new job list may be auto-detected again.
+            Push(Control);
+            Service.GPSSwap("stopLightGPS");
+            for (int fix = 1; fix <= 4; fix++) Host.DeliverLocation(51.51, -0.1);
+            Assert.True(AppHost.WaitFor(() => AndHUD.Shared.IsShowing && AndHUD.Shared.Header == "POB Auto-initiated"));
+            AndHUD.Shared.Tap();
             Location.stopTracking("test");
         }
 
@@ -182,6 +191,11 @@ namespace DriverNavigationApp.Tests
             Location.stopTracking("test");
         }
 
+        const string Control = "{\"jobs\":[{\"infoToDisplay\":\"Airport\",\"infoJobTime\":\"10:30\",\"points\":[{\"Lat\":51.5,\"Lng\":-0.1,\"Radius\":100,\"RadiusLeave\":300},{\"Lat\":51.6,\"Lng\":-0.2}]}," +
+                               "{\"infoToDisplay\":\"Station\",\"infoJobTime\":\"11:00\",\"points\":[{\"Lat\":51.7,\"Lng\":-0.3},{\"Lat\":51.8,\"Lng\":-0.4}]}]}";
+
+        static void Push(string message) => Host.SendBroadcast(new Android.Content.Intent("com.google.android.c2dm.intent.RECEIVE").PutExtra("Control", message));
+
         static (string title, string snippet, string icon)[] Markers(Xamarin.Forms.Platform.Android.FormsApplicationActivity activity) =>
             ((Android.Gms.Maps.MapView)activity.Renderers.OfType<MapRendererDroid>().Last().Control).Map.Markers.Select(m => (m.Title, m.Snippet, m.Icon.Name)).ToArray();
 
@@ -194,7 +208,7 @@ namespace DriverNavigationApp.Tests
                 new jobPoint { Lat = 51.5, Lng = -0.1, Region = 1 }, new jobPoint { Lat = 51.6, Lng = -0.2, Region = 1 },
                 new jobPoint { Lat = 51.7, Lng = -0.3, Region = 2 }, new jobPoint { Lat = 51.8, Lng = -0.4, Region = 2 }
             }));
-            Assert.Equal(new[] { ("Start", "Airport", "red_MarkerA"), ("Point 0", "Airport", "red_MarkerB"), ("Point 2", "Station", "red_MarkerC"), ("Finish", "Station", "red_MarkerD") }, Markers(activity));
+            Assert.Equal(new[] { ("Start", "Airport", "red_MarkerA"), ("Point 1", "Airport", "red_MarkerB"), ("Point 2", "Station", "red_MarkerC"), ("Finish", "Station", "red_MarkerD") }, Markers(activity));
 
             var ten = Enumerable.Range(0, 10).Select(i => new jobPoint { Lat = 50 + i * 0.1, Lng = 0, Region = i / 2 + 1 });
             activity = AppHost.Launch(db => { db.InsertAll(Enumerable.Range(1, 5).Select(j => new jobDetails { infoToDisplay = "Job" + j })); db.InsertAll(ten); });
@@ -202,6 +216,17 @@ namespace DriverNavigationApp.Tests
 
             activity = AppHost.Launch(db => { db.InsertAll(Enumerable.Range(1, 5).Select(j => new jobDetails { infoToDisplay = "Job" + j, wasHit = j == 1 })); db.InsertAll(ten); });
             Assert.Equal(10, Markers(activity).Length);
+
+            // Jobs pushed after the launch: the map made with no points is disposed with the old screen.
+            activity = AppHost.Launch();
+            GrantLocation();
+            Push(Control);
+            Location.getCurrentLocation("test");
+            Assert.True(AppHost.WaitFor(() => AppHost.Log.Contains("Android Location task N:") && mapChangeNotificatior.routeLine != null));
+            var shown = ((Android.Gms.Maps.MapView)activity.Renderers.OfType<MapRendererDroid>().Single().Control).Map;
+            Assert.Contains(shown.Polylines, p => p == mapChangeNotificatior.routeLine);
+            Assert.Contains(shown.Polylines, p => p.Color == Android.Graphics.Color.Aqua.ToArgb() && p.Points.Select(c => c.Latitude).SequenceEqual(new[] { 51.5, 51.6 }));
+            Location.stopTracking("test");
         }
 
         [Fact]

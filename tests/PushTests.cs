@@ -59,6 +59,8 @@ namespace DriverNavigationApp.Tests
             Push("PMSG", "Moved to 10:45");
             Assert.Equal("Moved to 10:45", Phone.Notifications[1000].Text);
             Assert.NotNull(Phone.Notifications[1000].ContentIntent);
+            Host.TapNotification(1000);
+            Assert.Equal("Active", App.status);
         }
 
         [Fact]

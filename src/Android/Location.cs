@@ -127,8 +127,8 @@ namespace driverNavigationApp.Android
 
                             foreach (var step in theLeg.steps)
                             {
-                                line.Add(new LatLng(step.end_location.lat, step.end_location.lng));
                                 line.Add(new LatLng(step.start_location.lat, step.start_location.lng));
+                                line.Add(new LatLng(step.end_location.lat, step.end_location.lng));
                             }
 
                             line.Add(new LatLng(theLeg.end_location.lat, theLeg.end_location.lng));

@@ -192,7 +192,7 @@ namespace driverNavigationApp.Android
 
         /// <summary>
         /// Same as one step of AddListOfNotifications, but a duplicate type replaces the tracked
-        /// intent instead of throwing.
+        /// intent, and cancels its alarm, instead of throwing.
         /// </summary>
         public void addNotificationToAlarm(notificationBody notification) {
             Intent notificationIntent = new Intent(Forms.Context, typeof(AlarmReceiver));
@@ -200,11 +200,14 @@ namespace driverNavigationApp.Android
             notificationIntent.PutExtra("title", notification.title);
             PendingIntent pIntent = PendingIntent.GetBroadcast(Forms.Context, messageCounter, notificationIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarmManager = (AlarmManager)Forms.Context.GetSystemService("alarm");
+            if (localNotificationList.ContainsKey(notification.type))
+            {
+                // The replaced alarm is cancelled first, so only the new one fires.
+                alarmManager.Cancel(localNotificationList[notification.type]);
+            }
             alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime() + (long)notification.SendNotificationSeconds * 1000, pIntent);
             if (localNotificationList.ContainsKey(notification.type))
             {
-                // The replaced PendingIntent is not cancelled, so its alarm can still fire and can
-                // no longer be cancelled by key.
                 localNotificationList[notification.type] = pIntent;
             }
             else

@@ -11,7 +11,13 @@ namespace Java.Lang
 {
     public class Object : IDisposable, Android.Runtime.IJavaObject
     {
-        public void Dispose() { }
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing) { }
     }
 
     public class Thread
@@ -144,13 +150,14 @@ namespace Android.Content
 
     public class Intent : Java.Lang.Object
     {
-        public Type ComponentType { get; }
+        public Type ComponentType { get; private set; }
         public string Action { get; set; }
         public ActivityFlags Flags { get; private set; }
         public Bundle Extras { get; } = new Bundle();
 
         public Intent(string action) { Action = action; }
         public Intent(Context context, Type type) { ComponentType = type; }
+        public Intent SetClass(Context packageContext, Type type) { ComponentType = type; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent PutExtra(string name, string value) { Extras.PutString(name, value); return this; }
         public string GetStringExtra(string name) => Extras.GetString(name);

@@ -147,7 +147,9 @@ namespace StandIn
             var running = Activities.FirstOrDefault(a => a.GetType() == type && !a.IsFinishing);
             if (running != null && (intent.Flags & (ActivityFlags.SingleTop | ActivityFlags.ClearTop)) != 0)
             {
+                // Android brings the activity to the front, so a paused one resumes.
                 running.DeliverNewIntent(intent);
+                if (!running.Resumed) running.OnResume();
                 return;
             }
             Console.WriteLine("ActivityManager: START " + type.Name);

@@ -99,6 +99,12 @@ namespace Xamarin.Forms.Platform.Android
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
         protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Element != null) Element.PropertyChanged -= OnElementPropertyChanged;
+            base.Dispose(disposing);
+        }
     }
 
     public abstract class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView> where TView : View where TNativeView : global::Android.Views.View
@@ -139,12 +145,13 @@ namespace Xamarin.Forms.Platform.Android
     {
         public List<IVisualElementRenderer> Renderers { get; } = new List<IVisualElementRenderer>();
 
-        /// <summary>Sets Application.Current, makes a renderer for each element that has one, and shows the main page.</summary>
+        /// <summary>Sets Application.Current, makes a renderer for each element that has one (and disposes it when the element leaves), and shows the main page.</summary>
         public void LoadApplication(Application application)
         {
             Application.Current = application;
             Render(application.MainPage, true);
             application.DescendantAdded += (s, e) => Render(e.Element, false);
+            application.DescendantRemoved += (s, e) => Unrender(e.Element);
             application.MainPage.SendAppearing();
         }
 
@@ -161,6 +168,18 @@ namespace Xamarin.Forms.Platform.Android
             }
             if (withChildren)
                 foreach (var child in ((IElementController)element).LogicalChildren.ToList()) Render(child, true);
+        }
+
+        /// <summary>DescendantRemoved also names each descendant of a removed element.</summary>
+        void Unrender(Element element)
+        {
+            IVisualElementRenderer renderer;
+            lock (Renderers)
+            {
+                renderer = Renderers.FirstOrDefault(r => r.Element == element);
+                Renderers.Remove(renderer);
+            }
+            (renderer as IDisposable)?.Dispose();
         }
     }
 }

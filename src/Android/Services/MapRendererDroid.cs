@@ -110,10 +110,10 @@ namespace driverNavigationApp.Android.Services
 
 						Coordinates[i] = new LatLng(points[i].Lat, points[i].Lng);
 						Coordinates[i + 1] = new LatLng(points[i + 1].Lat, points[i + 1].Lng);
-						// The title is the resource text followed by the index; start and finish
-						// then get their own texts.
+						// The title is the resource text followed by the marker's index; start and
+						// finish then get their own texts.
 						start = AppResources.mapPoint + i.ToString();
-						finish = AppResources.mapPoint + i.ToString();
+						finish = AppResources.mapPoint + (i + 1).ToString();
 
 						startLabel = jobs[points[i].Region - 1].infoToDisplay;
 						finishLabel = jobs[points[i + 1].Region - 1].infoToDisplay;
@@ -183,6 +183,15 @@ namespace driverNavigationApp.Android.Services
 
 
 
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				mapChangeNotificatior.regionProprtyChanged -= mapChangeNotificatior_regionProprtyChanged;
+			}
+			base.Dispose(disposing);
+		}
 
 		/// <summary>
 		/// Reads Coordinates[0] and [1], so it needs at least two points from OnElementChanged;

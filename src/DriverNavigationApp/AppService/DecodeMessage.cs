@@ -29,7 +29,8 @@ namespace DriverNavigationApp.AppService
         /// <summary>
         /// The server's structured message, {"jobs":[{"infoToDisplay","infoJobTime","points":[{"Lat",
         /// "Lng","Radius","RadiusLeave"}]}]}, replaces the stored jobs and their points; each point's
-        /// Region is the 1-based number of its job. The job screen then reloads.
+        /// Region is the 1-based number of its job. The auto-detection flags are cleared for the new
+        /// jobs, and the job screen then reloads.
         /// </summary>
         public void decodeMessageStructured(string json)
         {
@@ -50,6 +51,8 @@ namespace DriverNavigationApp.AppService
                 lock (jobProcessLock)
                 {
                     App.Database.ReplaceJobs(jobs, points);
+                    App.onSitelAutoDetect = false;
+                    App.POBAutodetected = false;
                 }
                 DependencyService.Get<IReadFiles>().addRecord("DecodeMessage.cs¦Jobs stored: " + jobs.Count + ", points: " + points.Count);
                 propertyChangeNotificatior.ScreenUpdate = 1;

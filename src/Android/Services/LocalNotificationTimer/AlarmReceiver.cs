@@ -12,7 +12,7 @@ namespace driverNavigationApp.Android.Services.LocalNotificationTimer
     {
         /// <summary>
         /// Builds a notification from the "title" and "message" extras of the alarm intent. Tapping
-        /// it reopens an activity using that same intent.
+        /// it opens MainActivity with that intent's extras.
         /// </summary>
         public override void OnReceive(Context context, Intent intent)
         {
@@ -23,7 +23,7 @@ namespace driverNavigationApp.Android.Services.LocalNotificationTimer
 
                 // CancelCurrent replaces any earlier pending intent with request code 0, so only
                 // the latest extras are delivered.
-                var contentIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.CancelCurrent);
+                var contentIntent = PendingIntent.GetActivity(context, 0, intent.SetClass(context, typeof(MainActivity)), PendingIntentFlags.CancelCurrent);
 
                 var manager = global::Android.Support.V4.App.NotificationManagerCompat.From(context);
 

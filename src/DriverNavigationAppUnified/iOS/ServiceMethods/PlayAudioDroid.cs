@@ -70,7 +70,7 @@ namespace DriverNavigationAppUnified.iOS.ServiceMethods
             }
             if (fileName.Equals("POB_Auto_Detected.mp3"))
             {             
-                MainActivity._noteArrived.Start();             
+                MainActivity._pobAuto.Start();             
             }      
         }
     }
