@@ -200,14 +200,11 @@ namespace driverNavigationApp.Android
             notificationIntent.PutExtra("title", notification.title);
             PendingIntent pIntent = PendingIntent.GetBroadcast(Forms.Context, messageCounter, notificationIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarmManager = (AlarmManager)Forms.Context.GetSystemService("alarm");
-            if (localNotificationList.ContainsKey(notification.type))
-            {
-                // The replaced alarm is cancelled first, so only the new one fires.
-                alarmManager.Cancel(localNotificationList[notification.type]);
-            }
             alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime() + (long)notification.SendNotificationSeconds * 1000, pIntent);
             if (localNotificationList.ContainsKey(notification.type))
             {
+                // The replaced intent has an older request code, so cancelling it leaves the new alarm.
+                alarmManager.Cancel(localNotificationList[notification.type]);
                 localNotificationList[notification.type] = pIntent;
             }
             else

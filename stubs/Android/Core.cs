@@ -11,11 +11,7 @@ namespace Java.Lang
 {
     public class Object : IDisposable, Android.Runtime.IJavaObject
     {
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
+        public void Dispose() => Dispose(true);
 
         protected virtual void Dispose(bool disposing) { }
     }

@@ -99,12 +99,6 @@ namespace Xamarin.Forms.Platform.Android
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
         protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && Element != null) Element.PropertyChanged -= OnElementPropertyChanged;
-            base.Dispose(disposing);
-        }
     }
 
     public abstract class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView> where TView : View where TNativeView : global::Android.Views.View
