@@ -51,6 +51,8 @@ namespace DriverNavigationApp.Tests
             Phone.WifiConnected = false;
             Phone.MobileConnected = true;
             Assert.Equal((true, false, true), (network.getNetworkConnectionStatus(), network.getWIFIConnectionStatus(), network.getConnectionStatus()));
+            Phone.HasWifi = false;
+            Assert.Equal((true, false, true), (network.getNetworkConnectionStatus(), network.getWIFIConnectionStatus(), network.getConnectionStatus()));
             Phone.MobileConnected = false;
             Phone.HasMobile = false;
             Assert.Equal((false, false, false), (network.getNetworkConnectionStatus(), network.getWIFIConnectionStatus(), network.getConnectionStatus()));
@@ -65,27 +67,30 @@ namespace DriverNavigationApp.Tests
             App.jobID = "J42";
             var notification = DependencyService.Get<ILocalNotification>();
             notification.cleanNotificationList();
-            notification.jobReceivedNotification("push", "Pick up at the airport", 0);
-            Assert.Equal(("Job starts: J42", "Pick up at the airport", "Pick up at the airport"), (Phone.Notifications[1133].Title, Phone.Notifications[1133].Text, Phone.Notifications[1133].BigText));
+            notification.jobReceivedNotification("push", "Pick up at the airport {T5}", 0);
+            Assert.Equal(("Job starts: J42", "Pick up at the airport {T5}", "Pick up at the airport {T5}"), (Phone.Notifications[1133].Title, Phone.Notifications[1133].Text, Phone.Notifications[1133].BigText));
 
             notification.driverReminderNotification("Leave now", "Traffic ahead", 30, "leave");
+            notification.driverReminderNotification("Leave now", "Traffic ahead", 40, "leave");
             Assert.True(notification.chekIfKeyExist("leave"));
-            Host.AdvanceClock(29000);
+            Host.AdvanceClock(39000);
             Assert.False(Phone.Notifications.ContainsKey(0));
             Host.AdvanceClock(1000);
             Assert.Equal(("Leave now", "Traffic ahead"), (Phone.Notifications[0].Title, Phone.Notifications[0].Text));
 
             notification.AddListOfNotifications(new[] { Reminder("a", 60), Reminder("b", 2.7) }.ToList());
-            Assert.Throws<ArgumentException>(() => notification.AddListOfNotifications(new[] { Reminder("a", 5) }.ToList()));
+            notification.AddListOfNotifications(new[] { Reminder("a", 5), Reminder("c", 4) }.ToList());
             notification.addNotificationToAlarm(Reminder("b", 10));
             notification.cancelDriverReminderNotification("a");
             Assert.True(notification.chekIfKeyExist("a"));
             notification.cleanLastNotification("a");
             Assert.False(notification.chekIfKeyExist("a"));
             Phone.Notifications.Clear();
-            Host.AdvanceClock(2000);
+            Host.AdvanceClock(3000);
             Assert.Empty(Phone.Notifications);
-            Host.AdvanceClock(58000);
+            Host.AdvanceClock(1000);
+            Assert.Equal("Reminder c", Phone.Notifications[0].Title);
+            Host.AdvanceClock(56000);
             Assert.Equal("Reminder b", Phone.Notifications[0].Title);
 
             notification.driverReminderNotification("Later", "x", 100, "later");
@@ -93,9 +98,12 @@ namespace DriverNavigationApp.Tests
             Assert.False(notification.chekIfKeyExist("later"));
             Assert.Empty(Phone.Alarms);
 
+            // A reminder that fires after the process ended still shows, and its tap opens the app.
+            notification.driverReminderNotification("Pick up", "Body d", 5, "d");
             Host.Kill();
+            Host.AdvanceClock(5000);
             Host.TapNotification(0);
-            Assert.Equal("Body b", Assert.IsType<driverNavigationApp.Android.MainActivity>(Host.Current).Intent.GetStringExtra("message"));
+            Assert.Equal("Body d", Assert.IsType<driverNavigationApp.Android.MainActivity>(Host.Current).Intent.GetStringExtra("message"));
         }
 
         static Android.Widget.Button DialogButton(int id) => Phone.Dialogs.Last().ContentView.FindViewById<Android.Widget.Button>(id);
@@ -141,12 +149,13 @@ namespace DriverNavigationApp.Tests
             hud.Show("Wait", () => { }, () => timedOut = true, "Count", 0, true, 200, 0, false);
             Assert.True(AppHost.WaitFor(() => timedOut));
             timedOut = false;
-            hud.Show("Wait", () => { }, () => timedOut = true, "Count", 0, true, 10000, 0, false);
+            bool cancelled = false;
+            hud.Show("Wait", () => cancelled = true, () => timedOut = true, "Count", 0, true, 10000, 0, false);
             Assert.True(AppHost.WaitFor(() => AndHUD.Shared.IsShowing));
             AndHUD.Shared.Tap();
             Assert.True(AppHost.WaitFor(() => !AndHUD.Shared.IsShowing));
             System.Threading.Thread.Sleep(300);
-            Assert.False(timedOut);
+            Assert.Equal((false, true), (timedOut, cancelled));
         }
 
         [Fact]

@@ -47,6 +47,14 @@ namespace DriverNavigationApp.Tests
             Location.getCurrentLocation("test");
             Assert.Equal(60000, Interval);
             Location.stopTracking("test");
+
+            // From Android 10 the permission is asked first, as on 6 to 9.
+            Phone.Release = "10";
+            Phone.GrantOnRequest = false;
+            Location.getCurrentLocation("test");
+            Assert.True(AppHost.WaitFor(() => AppHost.Log.Split("Permission to GPS was not granted").Length == 3));
+            Assert.Equal(0, Interval);
+            Location.stopTracking("test");
         }
 
         [Fact]
@@ -111,12 +119,15 @@ namespace DriverNavigationApp.Tests
             Location.getCurrentLocation("test");
             Host.DeliverLocation(51.52, -0.1);
             Assert.Equal(60000, Interval);
+            // 133 m north of the point is outside its 100 m radius at this latitude too.
+            Host.DeliverLocation(51.5012, -0.1);
+            Assert.Equal(60000, Interval);
 
             Host.DeliverLocation(51.5004, -0.1);
             Assert.Equal(15000, Interval);
             Assert.True(App.onSitelAutoDetect);
             Assert.True(AppHost.WaitFor(() => AndHUD.Shared.Header == "Arrived Auto-Initiated"));
-            Assert.True(AppHost.WaitFor(() => AppHost.Requests("api/trackLog") == 2));
+            Assert.True(AppHost.WaitFor(() => AppHost.Requests("api/trackLog") == 3));
             Assert.Contains(AppHost.Server.RequestsTo("api/trackLog"), r => r.Body.Contains("\"Lat\":51.5004") && r.Body.Contains("\"enterFence\":1.0"));
             Assert.Contains(AppHost.Server.RequestsTo("api/trackLog"), r => r.Body.Contains("\"Lat\":51.52") && r.Body.Contains("\"enterFence\":0.0"));
 
@@ -140,6 +151,9 @@ namespace DriverNavigationApp.Tests
             Service.GPSSwap("stopLightGPS");
             Assert.Equal(15000, Interval);
 
+            // A fix back within RadiusLeave starts the count again.
+            for (int fix = 1; fix <= 3; fix++) Host.DeliverLocation(51.51, -0.1);
+            Host.DeliverLocation(51.502, -0.1);
             for (int fix = 1; fix <= 3; fix++) Host.DeliverLocation(51.51, -0.1);
             Assert.False(App.POBAutodetected);
             Host.DeliverLocation(51.51, -0.1);
@@ -152,10 +166,13 @@ namespace DriverNavigationApp.Tests
             Assert.DoesNotContain(AppHost.Server.RequestsTo("api/message"), r => r.Body.Contains("POB-AUTO"));
             Assert.True(AppHost.WaitFor(() => AppHost.Server.RequestsTo("api/trackLog").Any(r => r.Body.Contains("\"leftFence\":1.0"))));
 
-            // A new job list may be auto-detected again.
+            // A new job list may be auto-detected again; its two region-1 points count one fix once.
             Push(Control);
             Service.GPSSwap("stopLightGPS");
-            for (int fix = 1; fix <= 4; fix++) Host.DeliverLocation(51.51, -0.1);
+            for (int fix = 1; fix <= 3; fix++) Host.DeliverLocation(51.51, -0.1);
+            Assert.False(App.POBAutodetected);
+            Host.DeliverLocation(51.51, -0.1);
+            Assert.Equal(60000, Interval);
             Assert.True(AppHost.WaitFor(() => AndHUD.Shared.IsShowing && AndHUD.Shared.Header == "POB Auto-initiated"));
             AndHUD.Shared.Tap();
             Location.stopTracking("test");
@@ -215,7 +232,10 @@ namespace DriverNavigationApp.Tests
             Assert.Equal("ABCDEFGH", string.Concat(Markers(activity).Select(m => m.icon.Last())));
 
             activity = AppHost.Launch(db => { db.InsertAll(Enumerable.Range(1, 5).Select(j => new jobDetails { infoToDisplay = "Job" + j, wasHit = j == 1 })); db.InsertAll(ten); });
-            Assert.Equal(10, Markers(activity).Length);
+            Assert.Equal("CDEFGHIJ", string.Concat(Markers(activity).Select(m => m.icon.Last())));
+
+            activity = AppHost.Launch(db => db.InsertAll(new object[] { new jobDetails { infoToDisplay = "Airport" }, new jobPoint { Lat = 51.5, Lng = -0.1, Region = 1 }, new jobPoint { Lat = 51.6, Lng = -0.2, Region = 1 }, new jobPoint { Lat = 51.7, Lng = -0.3, Region = 1 } }));
+            Assert.Equal(new[] { ("Start", "red_MarkerA"), ("Point 1", "red_MarkerB"), ("Finish", "red_MarkerC") }, Markers(activity).Select(m => (m.title, m.icon)));
 
             // Jobs pushed after the launch: the map made with no points is disposed with the old screen.
             activity = AppHost.Launch();

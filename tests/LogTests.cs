@@ -84,6 +84,7 @@ namespace DriverNavigationApp.Tests
             Assert.Contains("¦DatabaseTable.cs¦Id=0¦UniqueCode=D7¦DataPin=1234", upload.Body);
             Assert.Equal("", File.ReadAllText(LogFile(2)));
             Assert.DoesNotContain("today's entry", log.getLogFile());
+            Assert.Contains("Upload URL: ", log.getLogFile());
             Host.AdvanceClock(0);
             Assert.Equal("Log file successfully uploaded.", Phone.Notifications[0].Text);
         }

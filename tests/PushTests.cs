@@ -50,9 +50,9 @@ namespace DriverNavigationApp.Tests
         public void PMSG_posts_Navigator_Update_whose_tap_opens_the_app_only_when_not_active()
         {
             AppHost.Launch();
-            Push("PMSG", "Pick up at 10:30");
+            Push("PMSG", "Pick up at 10:30 {gate 3}");
             var update = Phone.Notifications[1000];
-            Assert.Equal(("Navigator Update", "Pick up at 10:30"), (update.Title, update.Text));
+            Assert.Equal(("Navigator Update", "Pick up at 10:30 {gate 3}"), (update.Title, update.Text));
             Assert.Null(update.ContentIntent);
 
             Host.Pause();

@@ -112,9 +112,17 @@ namespace driverNavigationApp.Android
             bool isFinishedOrIsDestroyTask = false;
             foreach (var tasks in appTasks)
             {
-                if (tasks.TaskInfo.TopActivity.PackageName == context.ApplicationContext.PackageName)
+                // A task with no running activity has no top activity, and one removed while the
+                // list is read throws on TaskInfo; neither shows this app.
+                try
                 {
-                    isFinishedOrIsDestroyTask = true;
+                    if (tasks.TaskInfo.TopActivity?.PackageName == context.ApplicationContext.PackageName)
+                    {
+                        isFinishedOrIsDestroyTask = true;
+                    }
+                }
+                catch (Java.Lang.IllegalArgumentException)
+                {
                 }
             }
             if (!isFinishedOrIsDestroyTask)

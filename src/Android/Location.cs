@@ -135,12 +135,13 @@ namespace driverNavigationApp.Android
                         }
                     }
                     // MapRendererDroid.allWay gets the decoded overview polyline of the first
-                    // route only.
-                    Services.MapRendererDroid.allWay = decodePoly(googleData.routes[0].overview_polyline.points);
+                    // route only, when there is one.
+                    if (googleData.routes.Count != 0)
+                        Services.MapRendererDroid.allWay = decodePoly(googleData.routes[0].overview_polyline.points);
                     mapChangeNotificatior.routeLine = line;
                 }
                 counter++;
-            });
+            }).ContinueWith(task => writeLog.addRecord("location.cs¦Android Location task failed: " + task.Exception.InnerException), TaskContinuationOptions.OnlyOnFaulted);
         }
         
         /// <summary>
@@ -228,11 +229,12 @@ namespace driverNavigationApp.Android
         /// </summary>
         public void BindService()
         {
-            // AutoCreate starts the service if it is not running. Each call adds one more
-            // subscription of HandleLocationChanged2, and UnbindService removes one.
+            // AutoCreate starts the service if it is not running. Like the binding of this one
+            // connection, HandleLocationChanged2 is subscribed once, and UnbindService releases both.
             Forms.Context.BindService(locationServiceIntent, connection, Bind.AutoCreate);
             isBound = true;
 
+            connection.LocationChanged -= new LSConnection.locationHandeler(HandleLocationChanged2);
             connection.LocationChanged += new LSConnection.locationHandeler(HandleLocationChanged2);
         }
 

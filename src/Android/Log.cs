@@ -362,9 +362,14 @@ namespace driverNavigationApp.Android
                             if (reply.Equals(@"<?xml version=""1.0"" encoding=""utf-8""?><string>OK</string>"))
                             {
                                 new localNotification().sendLocalNotification("Sending logs to Driven", "Log file successfully uploaded.", 1);
-                                // Both files are emptied only after a confirmed upload.
-                                System.IO.File.WriteAllText(filename, "");
-                                System.IO.File.WriteAllText(filename2, "");
+                                // Both files are emptied only after a confirmed upload; records added to
+                                // log1 after it was read are kept.
+                                lock (locker)
+                                {
+                                    string notUploaded = System.IO.File.ReadAllText(filename);
+                                    System.IO.File.WriteAllText(filename, notUploaded.StartsWith(dataLog23) ? notUploaded.Substring(dataLog23.Length) : notUploaded);
+                                    System.IO.File.WriteAllText(filename2, "");
+                                }
                             }
                             else
                             {

@@ -47,7 +47,7 @@ namespace driverNavigationApp.Android
 
         /// <summary>
         /// Static players are created once per OnCreate and shared with the rest of the app.
-        /// Recreating the activity replaces them.
+        /// Recreating the activity releases and replaces them.
         /// </summary>
         public static MediaPlayer _tickPlayer;
         public static MediaPlayer _disabled;
@@ -182,7 +182,9 @@ namespace driverNavigationApp.Android
 
 
             // MediaPlayer.Create returns null if a resource can't be prepared, so callers of these
-            // fields may see null.
+            // fields may see null. The players of an earlier OnCreate are released first.
+            foreach (MediaPlayer player in new[] { _tickPlayer, _disabled, _enabledF, _newJobF, _pickUpF, _arrived, _newUpdate, _arrivedAuto, _missed, _jobRemoved, _msgFailed, _swoosh, _error, _noteArrived, _pobAuto })
+                player?.Release();
             _tickPlayer = MediaPlayer.Create(this, Resource.Raw.tickS);
             _disabled = MediaPlayer.Create(this, Resource.Raw.DrawerCloseS);
             _enabledF = MediaPlayer.Create(this, Resource.Raw.DrawerOpenS);

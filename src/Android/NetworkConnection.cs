@@ -23,12 +23,12 @@ namespace driverNavigationApp.Android
                 bl2 = true;
             }
             // GetNetworkInfo gives null for a network type the device lacks. The ?. makes that
-            // count as not connected.
+            // count as not connected, for mobile and for Wi-Fi.
             if (connectivityManager.GetNetworkInfo(ConnectivityType.Mobile)?.GetState() == NetworkInfo.State.Connected)
             {
                 bl2 = true;
             }
-            if (connectivityManager.GetNetworkInfo(ConnectivityType.Wifi).GetState() == NetworkInfo.State.Connected)
+            if (connectivityManager.GetNetworkInfo(ConnectivityType.Wifi)?.GetState() == NetworkInfo.State.Connected)
             {
                 bl2 = true;
             }
@@ -44,7 +44,7 @@ namespace driverNavigationApp.Android
             ConnectivityManager connectivityManager = (ConnectivityManager)Forms.Context.ApplicationContext.GetSystemService(global::Android.Content.Context.ConnectivityService);
             NetworkInfo networkInfo = connectivityManager.ActiveNetworkInfo;
 
-            if (connectivityManager.GetNetworkInfo(ConnectivityType.Wifi).GetState() == NetworkInfo.State.Connected)
+            if (connectivityManager.GetNetworkInfo(ConnectivityType.Wifi)?.GetState() == NetworkInfo.State.Connected)
             {  
                 bl2 = true;
             }

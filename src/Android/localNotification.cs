@@ -27,7 +27,11 @@ namespace driverNavigationApp.Android
     public class localNotification : ILocalNotification
     {
         public static int notificationNumber = 1005;
-        public int messageCounter;
+        /// <summary>
+        /// The next alarm's request code, shared by all instances so that no two alarms share a
+        /// PendingIntent.
+        /// </summary>
+        public static int messageCounter;
         public static NotificationManager notificationManager { get; set; }
         public static AndroidNotification.Builder processBuilder { get; set; }
         /// <summary>
@@ -61,7 +65,7 @@ namespace driverNavigationApp.Android
                    .SetSmallIcon(Resource.Drawable.app_icon_onewhite)
                    .SetLargeIcon(BitmapFactory.DecodeResource(Forms.Context.Resources, Resource.Drawable.android_driver))
                    .SetContentTitle(DriverNavigationApp.AppService.languageResourses.AppResources.locNotif_JobStrats + App.jobID)
-                   .SetContentText(string.Format(AlertBody))
+                   .SetContentText(AlertBody)
                    .SetVibrate(new long[] { 1000, 1000, 1000 })
                    .SetLights((int)global::Android.Graphics.Color.Red, 3000, 3000)
                    .SetStyle(new AndroidNotification.BigTextStyle()
@@ -94,10 +98,13 @@ namespace driverNavigationApp.Android
             PendingIntent pIntent = PendingIntent.GetBroadcast(Forms.Context, messageCounter, notificationIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarmManager = (AlarmManager)Forms.Context.GetSystemService(Context.AlarmService);
             // SendNotificationSeconds is in seconds and ElapsedRealtime in milliseconds.
-            alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime() + (long)SendNotificationSeconds * 1000, pIntent);
-            // Dictionary.Add throws if this type is already scheduled, after the alarm has already
-            // been set.
-            localNotificationList.Add(type, pIntent);
+            alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime() + (long)(SendNotificationSeconds * 1000), pIntent);
+            // A type already scheduled is replaced, and its alarm cancelled.
+            if (localNotificationList.ContainsKey(type))
+            {
+                alarmManager.Cancel(localNotificationList[type]);
+            }
+            localNotificationList[type] = pIntent;
             messageCounter++;
         }
         public void cancelDriverReminderNotification(string key)
@@ -137,8 +144,8 @@ namespace driverNavigationApp.Android
         }
 
         /// <summary>
-        /// Cancels every tracked alarm and resets the request-code counter to 0. Later request
-        /// codes then start again from 0.
+        /// Cancels every tracked alarm. The request-code counter runs on, so a later alarm never
+        /// shares a PendingIntent with one whose cancel is still queued.
         /// </summary>
         public void cleanNotificationList()
         {
@@ -155,7 +162,6 @@ namespace driverNavigationApp.Android
             // The cancels queued above run later on the main thread. They hold their own
             // PendingIntent references, so clearing the list now is fine.
             localNotificationList.Clear();
-            messageCounter = 0;
         }
 
         public void cleanLastNotification(string key)
@@ -180,12 +186,15 @@ namespace driverNavigationApp.Android
                 notificationIntent.PutExtra("title", notification.title);
                 PendingIntent pIntent = PendingIntent.GetBroadcast(Forms.Context, messageCounter, notificationIntent, PendingIntentFlags.UpdateCurrent);
                 AlarmManager alarmManager = (AlarmManager)Forms.Context.GetSystemService("alarm");
-                // The cast applies before the multiplication, so fractional seconds are truncated:
-                // 2.7 gives 2000 ms.
-                alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime() + (long)notification.SendNotificationSeconds * 1000, pIntent);
-                // A duplicate type in the batch, or one already tracked, throws. Alarms set
-                // earlier in the loop stay scheduled.
-                localNotificationList.Add(notification.type, pIntent);
+                // Fractional seconds are kept: 2.7 gives 2700 ms.
+                alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime() + (long)(notification.SendNotificationSeconds * 1000), pIntent);
+                // A duplicate type in the batch, or one already tracked, replaces the tracked
+                // intent and cancels its alarm.
+                if (localNotificationList.ContainsKey(notification.type))
+                {
+                    alarmManager.Cancel(localNotificationList[notification.type]);
+                }
+                localNotificationList[notification.type] = pIntent;
                 messageCounter++;
             }
         }
@@ -200,7 +209,7 @@ namespace driverNavigationApp.Android
             notificationIntent.PutExtra("title", notification.title);
             PendingIntent pIntent = PendingIntent.GetBroadcast(Forms.Context, messageCounter, notificationIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarmManager = (AlarmManager)Forms.Context.GetSystemService("alarm");
-            alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime() + (long)notification.SendNotificationSeconds * 1000, pIntent);
+            alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime() + (long)(notification.SendNotificationSeconds * 1000), pIntent);
             if (localNotificationList.ContainsKey(notification.type))
             {
                 // The replaced intent has an older request code, so cancelling it leaves the new alarm.

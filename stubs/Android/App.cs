@@ -106,9 +106,9 @@ namespace Android.App
 
     public class ActivityManager : Java.Lang.Object
     {
-        /// <summary>The running app's task, while one of its activities lives.</summary>
-        public IList<AppTask> AppTasks => Host.Activities.Any(a => !a.IsFinishing)
-            ? new List<AppTask> { new AppTask { TaskInfo = new RecentTaskInfo { TopActivity = new ComponentName { PackageName = Phone.PackageName } } } }
+        /// <summary>The app's task once started; with none of its activities alive it has no top activity.</summary>
+        public IList<AppTask> AppTasks => Phone.TaskInRecents
+            ? new List<AppTask> { new AppTask { TaskInfo = new RecentTaskInfo { TopActivity = Host.Activities.Any(a => !a.IsFinishing) ? new ComponentName { PackageName = Phone.PackageName } : null } } }
             : new List<AppTask>();
 
         public void GetMemoryInfo(MemoryInfo info)

@@ -25,6 +25,8 @@ namespace Java.Lang
     {
         public SecurityException(string message) : base(message) { }
     }
+
+    public class IllegalArgumentException : System.Exception { }
 }
 
 namespace Java.IO
@@ -217,12 +219,12 @@ namespace Android.Content
             return true;
         }
 
-        /// <summary>The last unbind destroys the service.</summary>
+        /// <summary>Releases every binding of the connection; the last unbind destroys the service.</summary>
         public void UnbindService(IServiceConnection connection)
         {
             var binding = Host.Bindings.FirstOrDefault(b => b.connection == connection);
             if (binding.service == null) throw new ArgumentException("Service not registered");
-            Host.Bindings.Remove(binding);
+            Host.Bindings.RemoveAll(b => b.connection == connection);
             if (!Host.Bindings.Any(b => b.service == binding.service))
             {
                 Host.Services.Remove(binding.service);

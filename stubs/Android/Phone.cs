@@ -23,7 +23,7 @@ namespace StandIn
         public static int HeightPixels = 1920, WidthPixels = 1080;
         public static float Density = 3.0f;
         public static string SimSerialNumber = "8944100000000000001", Line1Number = "+440000000001", DeviceId = "350000000000001";
-        public static bool HasMobile = true, MobileConnected, WifiConnected = true, HasPlayServices = true;
+        public static bool HasMobile = true, MobileConnected, HasWifi = true, WifiConnected = true, HasPlayServices = true;
         public static bool GpsEnabled = true, NetworkLocationEnabled = true;
         public static HashSet<string> Granted = new HashSet<string>();
         /// <summary>What the user answers to a permission request.</summary>
@@ -41,6 +41,8 @@ namespace StandIn
         public static List<Android.OS.PowerManager.WakeLock> WakeLocks = new List<Android.OS.PowerManager.WakeLock>();
         public static Dictionary<string, string> Preferences = new Dictionary<string, string>();
         public static long Clock;
+        /// <summary>The app's task stays in recents once started, also after its process ends.</summary>
+        public static bool TaskInRecents;
         public static long TotalMem = 2147483648L, AvailMem = 1073741824L, Threshold = 134217728L;
         public static Assembly App;
         public static Type ResourceClass;
@@ -60,8 +62,8 @@ namespace StandIn
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, ".config"));
             Notifications.Clear(); Alarms.Clear(); PlayedSounds.Clear(); Dialogs.Clear(); CanvasOps.Clear();
             WakeLocks.Clear(); Preferences.Clear(); Granted.Clear();
-            Clock = 0; GrantOnRequest = false; PermissionDialogShowing = false;
-            Release = "8.1.0"; SdkInt = 27; HasMobile = true; MobileConnected = false; WifiConnected = true;
+            Clock = 0; GrantOnRequest = false; PermissionDialogShowing = false; TaskInRecents = false;
+            Release = "8.1.0"; SdkInt = 27; HasMobile = true; MobileConnected = false; HasWifi = true; WifiConnected = true;
             HasPlayServices = true; GpsEnabled = true; NetworkLocationEnabled = true;
             var manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Properties", "AndroidManifest.xml"));
             XNamespace android = "http://schemas.android.com/apk/res/android";
@@ -140,6 +142,7 @@ namespace StandIn
             foreach (var s in Services.ToList()) s.OnDestroy();
             Services.Clear(); Bindings.Clear(); Activities.Clear();
             Android.Gms.Location.LocationServices.FusedLocationApi.Forget(null);
+            Xamarin.Forms.Forms.Context = null;
         }
 
         internal static void StartActivity(Type type, Intent intent)
@@ -157,6 +160,7 @@ namespace StandIn
             activity.Intent = intent;
             activity.IsTaskRoot = Activities.All(a => a.IsFinishing);
             Activities.Add(activity);
+            Phone.TaskInRecents = true;
             activity.OnCreate(null);
             bool noHistory = type.GetCustomAttribute<ActivityAttribute>()?.NoHistory == true;
             if (activity.IsFinishing || Activities.Last() != activity)

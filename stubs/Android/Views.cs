@@ -195,7 +195,15 @@ namespace Android.Media
             return Phone.ResourceFile("raw", name) == null ? null : new MediaPlayer { Name = name };
         }
 
-        public void Start() => Phone.Record(Phone.PlayedSounds, Name);
+        bool released;
+
+        public void Start()
+        {
+            if (released) throw new InvalidOperationException("IllegalStateException: MediaPlayer released");
+            Phone.Record(Phone.PlayedSounds, Name);
+        }
+
+        public void Release() => released = true;
     }
 
     public enum RingtoneType { Notification = 2 }
@@ -232,7 +240,7 @@ namespace Android.Net
 
         /// <summary>Null for a network type the device lacks.</summary>
         public NetworkInfo GetNetworkInfo(ConnectivityType type) => type == ConnectivityType.Wifi
-            ? new NetworkInfo(Phone.WifiConnected)
+            ? Phone.HasWifi ? new NetworkInfo(Phone.WifiConnected) : null
             : Phone.HasMobile ? new NetworkInfo(Phone.MobileConnected) : null;
     }
 }

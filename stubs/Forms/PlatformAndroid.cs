@@ -24,7 +24,7 @@ namespace Xamarin.Forms
 
     public static class Forms
     {
-        public static Android.Content.Context Context { get; private set; }
+        public static Android.Content.Context Context { get; internal set; }
 
         /// <summary>Sets the platform services and registers the renderers and dependencies of the loaded assemblies.</summary>
         public static void Init(Android.Content.Context activity, Android.OS.Bundle bundle)

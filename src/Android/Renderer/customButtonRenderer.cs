@@ -66,6 +66,7 @@ namespace driverNavigationApp.Android.Renderer
 					var result = base.DrawChild(canvas, child, drawingTime);
 					canvas.Restore();
 
+					path.Dispose();
 				   	path = new global::Android.Graphics.Path();
 					path.AddCircle(canvas.Width / 2, canvas.Height / 2, radius - 10, global::Android.Graphics.Path.Direction.Ccw);
 					var paint = new global::Android.Graphics.Paint();

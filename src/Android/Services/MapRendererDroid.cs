@@ -34,6 +34,10 @@ namespace driverNavigationApp.Android.Services
 
 		int waypointsCount;
 		int i;
+		/// <summary>
+		/// The first point that gets a marker: the first point of the first job not yet visited.
+		/// </summary>
+		int firstWaypoint;
 		protected override void OnElementChanged(Xamarin.Forms.Platform.Android.ElementChangedEventArgs<View> e)
 		{
 			base.OnElementChanged(e);
@@ -97,10 +101,10 @@ namespace driverNavigationApp.Android.Services
 
 					string alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
 
-					// Markers are placed in pairs: i and i+1, then i moves on by 2. The window
-					// start found above is overwritten to 0 here, and with an odd count the last
-					// point gets no marker.
-					for (i = 0; i < waypointsCount - 1; i++)
+					// Markers are placed in pairs: i and i+1, then i moves on by 2, from the window
+					// start found above. With an odd count the last point is marked on its own below.
+					firstWaypoint = i;
+					for (; i < waypointsCount - 1; i++)
 					{
 						string start = "";
 						string finish = "";
@@ -172,6 +176,17 @@ namespace driverNavigationApp.Android.Services
 
 						i++;
 					}
+					if (i == waypointsCount - 1)
+					{
+						Coordinates[i] = new LatLng(points[i].Lat, points[i].Lng);
+						MarkerOptions lastOptions = new MarkerOptions();
+						lastOptions.SetPosition(Coordinates[i]);
+						lastOptions.SetTitle(i == points.Count - 1 ? AppResources.mapFinish : AppResources.mapPoint + i.ToString());
+						lastOptions.SetSnippet(jobs[points[i].Region - 1].infoToDisplay);
+						string lastIcon = i < 26 ? "red_Marker" + alphabet[i] : "blue_Marker" + alphabet[System.Math.Min(i - 26, 25)];
+						lastOptions.InvokeIcon(BitmapDescriptorFactory.FromResource((int)typeof(Resource.Drawable).GetField(lastIcon).GetValue(null)));
+						map.AddMarker(lastOptions);
+					}
 					if (allWay != null)
 					{ // лоюавляем маршрут до первой точки
 						allWay.InvokeColor(global::Android.Graphics.Color.Blue.ToArgb());
@@ -194,8 +209,8 @@ namespace driverNavigationApp.Android.Services
 		}
 
 		/// <summary>
-		/// Reads Coordinates[0] and [1], so it needs at least two points from OnElementChanged;
-		/// otherwise they are null or out of range.
+		/// Reads the first two marked points, so it needs at least two marked points from
+		/// OnElementChanged; otherwise they are out of range.
 		/// </summary>
 		void mapChangeNotificatior_regionProprtyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
@@ -203,8 +218,8 @@ namespace driverNavigationApp.Android.Services
 
 			PolylineOptions toAddLine = new PolylineOptions();
 			toAddLine.InvokeColor(global::Android.Graphics.Color.Aqua.ToArgb());
-			toAddLine.Add(Coordinates[0]);
-			toAddLine.Add(Coordinates[1]);
+			toAddLine.Add(Coordinates[firstWaypoint]);
+			toAddLine.Add(Coordinates[firstWaypoint + 1]);
 
 			map.AddPolyline(toAddLine);
 		}

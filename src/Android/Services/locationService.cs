@@ -110,9 +110,9 @@ namespace driverNavigationApp.Android.Services
 
 			string Version = global::Android.OS.Build.VERSION.Release;
 			writeLog.addRecord("locationService.cs¦Full version: " + Version);
-			// Only the first character of the release string is kept, so "7.1.1" gives 7; a
-			// release starting with a non-digit would make int.Parse throw.
-			string firstTwoChars = Version.Substring(0, 1);
+			// Only the major version is kept, so "7.1.1" gives 7 and "10" gives 10; a release
+			// starting with a non-digit would make int.Parse throw.
+			string firstTwoChars = Version.Split('.')[0];
 			writeLog.addRecord("locationService.cs¦CutVersion:" + firstTwoChars);
 			// Runtime permission checks apply only from major version 6; older releases start
 			// light GPS straight away.
@@ -408,6 +408,7 @@ namespace driverNavigationApp.Android.Services
 		{
 			int firedPointsCount = 0;
 			int enterFence_number = 0;
+			bool outsideLeaveRadius = false;
 			List<jobPoint> pointsList;
 
 			pointsList = App.Database.GetJobPointsList();
@@ -436,8 +437,10 @@ namespace driverNavigationApp.Android.Services
 					{
 						writeLog.addRecord("locationService.cs¦___1____ Went throug 1st check________");
 						writeLog.addRecord("locationService.cs¦___2___ trackingDistance(" + trackingDistance + ") >= pointsList[i].Radius(" + pointsList[i].Radius + ") && App.POBAutodetected(" + App.POBAutodetected + ") ");
-						if (trackingDistance >= pointsList[i].RadiusLeave && App.POBAutodetected == false && (int)pointsList[i].Region == 1)
+						// Each fix counts once, however many region-1 points it is beyond.
+						if (trackingDistance >= pointsList[i].RadiusLeave && App.POBAutodetected == false && (int)pointsList[i].Region == 1 && !outsideLeaveRadius)
 						{
+							outsideLeaveRadius = true;
 							writeLog.addRecord("locationService.cs¦___2____ Went throug 2nd check____" + hittingOutsideRegion3Times);
 							if (hittingOutsideRegion3Times == 3)
 							{
@@ -456,10 +459,14 @@ namespace driverNavigationApp.Android.Services
 						}
 					}
 				}
+				// Only consecutive fixes beyond RadiusLeave count towards a departure.
+				if (!outsideLeaveRadius)
+				{
+					hittingOutsideRegion3Times = 0;
+				}
 
-				// Only one departure can be counted before the break, so this swap happens only
-				// when the list holds exactly one point.
-				if (firedPointsCount == pointsList.Count && firedPointsCount > 0)
+				// A departure breaks the loop at once, so one counted departure swaps back to light.
+				if (firedPointsCount > 0)
 				{
 					writeLog.addRecord("locationService.cs¦___swap to light____");
 					GPSSwap("stopHeavyGPS");
@@ -493,7 +500,7 @@ namespace driverNavigationApp.Android.Services
 		}
 
 		/// <summary>
-		/// Haversine central angle multiplied by the ellipsoid radius at the first point's
+		/// Haversine central angle multiplied by the geocentric radius at the first point's
 		/// latitude, using the 6378135 m and 6356750 m semi-axes. The result is in metres; about
 		/// 111 km per degree of latitude near the equator.
 		/// </summary>
@@ -517,7 +524,7 @@ namespace driverNavigationApp.Android.Services
 			double a2 = 6378135;
 			double b = 6356750;
 
-			double sqkm = System.Math.Pow(a2 * b * System.Math.Cos(lat1 / 180 * System.Math.PI), 2);
+			double sqkm = System.Math.Pow(a2 * a2 * System.Math.Cos(lat1 / 180 * System.Math.PI), 2) + System.Math.Pow(b * b * System.Math.Sin(lat1 / 180 * System.Math.PI), 2);
 			double ls = System.Math.Pow(a2 * System.Math.Cos(lat1 / 180 * System.Math.PI), 2) + System.Math.Pow(b * System.Math.Sin(lat1 / 180 * System.Math.PI), 2);
 
 
@@ -567,15 +574,22 @@ namespace driverNavigationApp.Android.Services
 					leftFence = 0;
 				if (enterFence == 1)
 					enterFence = 0;
-				// A log is sent only once settings are loaded. Exceptions, including send
-				// failures, are swallowed, so a failed log is dropped.
+				// A log is sent only once settings are loaded. A log the server did not take is
+				// stored as bad; any other exception is logged.
 				if (App.appSettings != null)
 				{
 					await new SendHttpRequest().sendTrackLog(MyTrackLog, "GPS");
 				}
 			}
 			catch (Exception ex)
-			{ }
+			{
+				writeLog.addRecord("locationService.cs¦SendLog failed: " + ex);
+				Insights.Report(ex, new Dictionary<string, string> {
+					{"FileName", "locationService.cs" },
+					{"Where", "SendLog" },
+					{"Issue", ex.Message },
+				});
+			}
 		}
 
 	}

@@ -57,14 +57,15 @@ namespace driverNavigationApp.Droid.Services
             AndHUD.Shared.setTimer(timeoutMS);
             if (Forms.Context != null)
             {
-                // Cancelling the HUD dismisses it and clears continueProcess, so the loop stops
-                // early and finishedTimeout is not called.
+                // Cancelling the HUD dismisses it, clears continueProcess and calls cancelCallback,
+                // so the loop stops early and finishedTimeout is not called.
                 ShowProgressDemo((_Progress) =>
                              AndHUD.Shared.Show(Forms.Context, message, header, _Progress, MaskType.Custom, TimeSpan.FromMilliseconds(timeoutMS),
                                                   () =>
                                                   {
                                                       AndHUD.Shared.Dismiss(Forms.Context);
                                                       continueProcess = false;
+                                                      cancelCallback?.Invoke();
                                                   }),
                              finishedTimeout, soundON, timeoutMS);
             }
@@ -228,7 +229,7 @@ namespace driverNavigationApp.Droid.Services
                             AndHUD.Shared.setTimer(j);
                         }
                         // The event is never set, so WaitOne just blocks for timeout ms.
-                        System.Threading.ManualResetEvent _pauseEvent = new System.Threading.ManualResetEvent(false);
+                        using System.Threading.ManualResetEvent _pauseEvent = new System.Threading.ManualResetEvent(false);
 
                         _pauseEvent.WaitOne(timeout);
                         j -= timeout;

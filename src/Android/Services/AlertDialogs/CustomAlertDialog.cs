@@ -37,8 +37,7 @@ namespace driverNavigationApp.Android.Services.AlertDialogs
 
         public Task<bool> getMenuAlertDialog(string header, string body, string Accept)
         {
-			// If building the dialog fails, the error is logged and this task never completes, so
-			// awaiting callers wait indefinitely.
+			// If building the dialog fails, the error is logged and the task fails with it.
 			var tcs = new TaskCompletionSource<bool>();
 			try{
 				CurrentDialog = new Dialog(Forms.Context, Resource.Style.Theme_Dialog_Alert);
@@ -81,6 +80,7 @@ namespace driverNavigationApp.Android.Services.AlertDialogs
                     { "Where", "Menu side bar for messages" },
                     { "Issue", ex.Message }
                 }, Xamarin.Insights.Severity.Warning);
+                tcs.TrySetException(ex);
 			}
 			return tcs.Task;
         }
@@ -145,6 +145,7 @@ namespace driverNavigationApp.Android.Services.AlertDialogs
                     { "Where", "Menu side bar for messages" },
                     { "Issue", ex.Message }
                 }, Xamarin.Insights.Severity.Warning);
+                tcs.TrySetException(ex);
             }
             return tcs.Task;
         }

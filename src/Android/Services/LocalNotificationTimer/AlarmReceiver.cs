@@ -34,9 +34,9 @@ namespace driverNavigationApp.Android.Services.LocalNotificationTimer
                     .SetSound(alarmSound)
                     .SetPriority((int)NotificationPriority.High)
                     .SetSmallIcon(Resource.Drawable.Icon)
-                    .SetLargeIcon(global::Android.Graphics.BitmapFactory.DecodeResource(Xamarin.Forms.Forms.Context.Resources, Resource.Drawable.mainLogo))
+                    .SetLargeIcon(global::Android.Graphics.BitmapFactory.DecodeResource(context.Resources, Resource.Drawable.mainLogo))
                     .SetContentTitle(title)
-                    .SetContentText(string.Format(message))
+                    .SetContentText(message)
                     .SetContentIntent(contentIntent)
                     .Build();
                 NotificationManager notificationManager = (NotificationManager)context.GetSystemService(Context.NotificationService);

@@ -42,7 +42,7 @@ namespace driverNavigationApp.Android.Services.Push
             .SetSmallIcon(Resource.Drawable.Icon)
             .SetLargeIcon(global::Android.Graphics.BitmapFactory.DecodeResource(Xamarin.Forms.Forms.Context.Resources, Resource.Drawable.mainLogo))
             .SetContentTitle("Navigator Update")
-            .SetContentText(string.Format(msg));
+            .SetContentText(msg);
             // A tap action is attached only when the app status is not "Active". While the app is
             // active, tapping the notification just dismisses it.
             if (!DriverNavigationApp.App.status.Equals("Active"))
