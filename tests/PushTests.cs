@@ -67,10 +67,14 @@ namespace DriverNavigationApp.Tests
         public void TMSG_becomes_a_local_notification_when_its_alarm_fires()
         {
             AppHost.Launch();
+            // A reminder is not replaced by the alarm of a message sent through another instance.
+            new localNotification().driverReminderNotification("Leave now", "Traffic ahead", 30, "leave");
             Push("TMSG", "Call the office");
             Assert.False(Phone.Notifications.ContainsKey(0));
             Host.AdvanceClock(0);
             Assert.Equal(("Message: ", "Call the office"), (Phone.Notifications[0].Title, Phone.Notifications[0].Text));
+            Host.AdvanceClock(30000);
+            Assert.Equal("Leave now", Phone.Notifications[0].Title);
         }
 
         [Fact]
