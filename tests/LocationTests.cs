@@ -166,7 +166,7 @@ namespace DriverNavigationApp.Tests
             Assert.DoesNotContain(AppHost.Server.RequestsTo("api/message"), r => r.Body.Contains("POB-AUTO"));
             Assert.True(AppHost.WaitFor(() => AppHost.Server.RequestsTo("api/trackLog").Any(r => r.Body.Contains("\"leftFence\":1.0"))));
 
-            // A new job list may be auto-detected again; its two region-1 points count one fix once.
+            // A new job list may be auto-detected again; a fix beyond both its region-1 points counts once.
             Push(Control);
             Service.GPSSwap("stopLightGPS");
             for (int fix = 1; fix <= 3; fix++) Host.DeliverLocation(51.51, -0.1);

@@ -96,7 +96,7 @@ namespace DriverNavigationApp.Tests
         }
 
         [Fact]
-        public void With_no_app_task_a_message_only_posts_the_status_notification()
+        public void With_no_activity_running_a_message_only_posts_the_status_notification()
         {
             AppHost.Launch();
             Host.Kill();

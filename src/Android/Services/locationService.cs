@@ -584,11 +584,13 @@ namespace driverNavigationApp.Android.Services
 			catch (Exception ex)
 			{
 				writeLog.addRecord("locationService.cs¦SendLog failed: " + ex);
-				Insights.Report(ex, new Dictionary<string, string> {
+				var attributes = new Dictionary<string, string> {
 					{"FileName", "locationService.cs" },
 					{"Where", "SendLog" },
 					{"Issue", ex.Message },
-				});
+				};
+
+				Insights.Report(ex, attributes);
 			}
 		}
 
