@@ -109,23 +109,23 @@ namespace driverNavigationApp.Android
             // Handling received push notification
             IList<global::Android.App.ActivityManager.AppTask> appTasks = ((global::Android.App.ActivityManager)context.GetSystemService(Context.ActivityService)).AppTasks;
 
-            bool isFinishedOrIsDestroyTask = false;
-            foreach (var tasks in appTasks)
+            bool isAppTaskRunning = false;
+            foreach (var task in appTasks)
             {
                 // A task with no running activity has no top activity, and one removed while the
                 // list is read throws on TaskInfo; neither shows this app.
                 try
                 {
-                    if (tasks.TaskInfo.TopActivity?.PackageName == context.ApplicationContext.PackageName)
+                    if (task.TaskInfo.TopActivity?.PackageName == context.ApplicationContext.PackageName)
                     {
-                        isFinishedOrIsDestroyTask = true;
+                        isAppTaskRunning = true;
                     }
                 }
                 catch (Java.Lang.IllegalArgumentException)
                 {
                 }
             }
-            if (!isFinishedOrIsDestroyTask)
+            if (!isAppTaskRunning)
             {
                 Intent mainIntent = new Intent(context, typeof(MainActivity));
                 mainIntent.SetFlags(ActivityFlags.NewTask);

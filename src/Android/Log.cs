@@ -219,9 +219,9 @@ namespace driverNavigationApp.Android
         {
             var wc = new System.Net.WebClient();
 
-            byte[] test = wc.UploadFile("address", file1);
+            byte[] response = wc.UploadFile("address", file1);
             System.Console.WriteLine("\nResponse Received.The contents of the file uploaded are:\n{0}",
-                                      System.Text.Encoding.ASCII.GetString(test));
+                                      System.Text.Encoding.ASCII.GetString(response));
         }
         /// <summary>
         /// A missing file is created with a placeholder and that placeholder is returned, so
@@ -331,10 +331,10 @@ namespace driverNavigationApp.Android
                         request.Headers.Add(
                          "Content-Type",
                          "multipart/form-data; boundary=----------V2ymHFg03ehbqgZCaKO6jy");
-                        string dataLog1 = System.IO.File.ReadAllText(filename2);
-                        string dataLog23 = System.IO.File.ReadAllText(filename);
+                        string dataLog2 = System.IO.File.ReadAllText(filename2);
+                        string dataLog1 = System.IO.File.ReadAllText(filename);
                         // log2 comes first so that the uploaded text is in time order.
-                        byte[] data = System.Text.Encoding.UTF8.GetBytes(dataLog1 + dataLog23);
+                        byte[] data = System.Text.Encoding.UTF8.GetBytes(dataLog2 + dataLog1);
 
                         if (data.Length != 0 && data != null)
                         {
@@ -346,11 +346,11 @@ namespace driverNavigationApp.Android
                             string pin = loginRecord.DataPin;
                             string uniqueCode = loginRecord.UniqueCode;
 
-                            string test = uniqueCode + "&pin=" + pin;
+                            string credentials = uniqueCode + "&pin=" + pin;
                             string reason = "&rsn=" + Reason;
                             // The real pin goes only into the request URL; the logged copy below
                             // masks it.
-                            Uri uri = new Uri(App.UploadLogFile + test + reason);
+                            Uri uri = new Uri(App.UploadLogFile + credentials + reason);
                             addRecord("LogWrite.cs" + "¦" + "Upload URL: " + App.UploadLogFile + uniqueCode + "&pin=****" + reason);
                             var responsU = await request.UploadDataTaskAsync(uri, "POST", data);
                             var response = responsU;
@@ -367,7 +367,7 @@ namespace driverNavigationApp.Android
                                 lock (locker)
                                 {
                                     string notUploaded = System.IO.File.ReadAllText(filename);
-                                    System.IO.File.WriteAllText(filename, notUploaded.StartsWith(dataLog23) ? notUploaded.Substring(dataLog23.Length) : notUploaded);
+                                    System.IO.File.WriteAllText(filename, notUploaded.StartsWith(dataLog1) ? notUploaded.Substring(dataLog1.Length) : notUploaded);
                                     System.IO.File.WriteAllText(filename2, "");
                                 }
                             }

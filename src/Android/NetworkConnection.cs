@@ -15,24 +15,24 @@ namespace driverNavigationApp.Android
         /// </summary>
         public bool getNetworkConnectionStatus()
         {
-            bool bl2 = false;
+            bool isConnected = false;
             ConnectivityManager connectivityManager = (ConnectivityManager)Forms.Context.ApplicationContext.GetSystemService(global::Android.Content.Context.ConnectivityService);
             NetworkInfo networkInfo = connectivityManager.ActiveNetworkInfo;
             if (networkInfo != null && networkInfo.IsConnected)
             {
-                bl2 = true;
+                isConnected = true;
             }
             // GetNetworkInfo gives null for a network type the device lacks. The ?. makes that
             // count as not connected, for mobile and for Wi-Fi.
             if (connectivityManager.GetNetworkInfo(ConnectivityType.Mobile)?.GetState() == NetworkInfo.State.Connected)
             {
-                bl2 = true;
+                isConnected = true;
             }
             if (connectivityManager.GetNetworkInfo(ConnectivityType.Wifi)?.GetState() == NetworkInfo.State.Connected)
             {
-                bl2 = true;
+                isConnected = true;
             }
-            return bl2;
+            return isConnected;
         }
 
         /// <summary>
@@ -40,15 +40,15 @@ namespace driverNavigationApp.Android
         /// </summary>
         public bool getWIFIConnectionStatus()
         {
-            bool bl2 = false;
+            bool isConnected = false;
             ConnectivityManager connectivityManager = (ConnectivityManager)Forms.Context.ApplicationContext.GetSystemService(global::Android.Content.Context.ConnectivityService);
             NetworkInfo networkInfo = connectivityManager.ActiveNetworkInfo;
 
             if (connectivityManager.GetNetworkInfo(ConnectivityType.Wifi)?.GetState() == NetworkInfo.State.Connected)
             {  
-                bl2 = true;
+                isConnected = true;
             }
-            return bl2;
+            return isConnected;
         }
 
         /// <summary>
@@ -56,15 +56,15 @@ namespace driverNavigationApp.Android
         /// </summary>
         public bool getConnectionStatus()
         {
-            bool bl2 = false;
+            bool isConnected = false;
             ConnectivityManager connectivityManager = (ConnectivityManager)Forms.Context.ApplicationContext.GetSystemService(global::Android.Content.Context.ConnectivityService);
             NetworkInfo networkInfo = connectivityManager.ActiveNetworkInfo;
 
             if (connectivityManager.GetNetworkInfo(ConnectivityType.Mobile)?.GetState() == NetworkInfo.State.Connected)
             {  
-                bl2 = true;
+                isConnected = true;
             }
-            return bl2;
+            return isConnected;
         }
 
     }

@@ -17,18 +17,18 @@ namespace driverNavigationApp.Droid
 
             string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
-            var conn = System.IO.Path.Combine(documentsPath,sqliteFilename);
+            var path = System.IO.Path.Combine(documentsPath,sqliteFilename);
 
-            if (!System.IO.File.Exists(conn))
+            if (!System.IO.File.Exists(path))
             {
                 Console.WriteLine("No DB file to load - creating DB");
             }
 
-            if (System.IO.File.Exists(conn))
+            if (System.IO.File.Exists(path))
             {
                 Console.WriteLine("DB exists GetConnectionCountry");
             }
-            return conn;
+            return path;
         }
     }
 }

@@ -112,11 +112,11 @@ namespace driverNavigationApp.Android.Services
 			writeLog.addRecord("locationService.cs¦Full version: " + Version);
 			// Only the major version is kept, so "7.1.1" gives 7 and "10" gives 10; a release
 			// starting with a non-digit would make int.Parse throw.
-			string firstTwoChars = Version.Split('.')[0];
-			writeLog.addRecord("locationService.cs¦CutVersion:" + firstTwoChars);
+			string majorVersion = Version.Split('.')[0];
+			writeLog.addRecord("locationService.cs¦CutVersion:" + majorVersion);
 			// Runtime permission checks apply only from major version 6; older releases start
 			// light GPS straight away.
-			if (int.Parse(firstTwoChars) > 5)
+			if (int.Parse(majorVersion) > 5)
 			{
 				if (ContextCompat.CheckSelfPermission(Xamarin.Forms.Forms.Context, global::Android.Manifest.Permission.AccessFineLocation)
 						== global::Android.Content.PM.Permission.Granted)
@@ -521,14 +521,14 @@ namespace driverNavigationApp.Android.Services
 
 			var c = 2 * System.Math.Atan2(System.Math.Sqrt(a), System.Math.Sqrt(1 - a));
 
-			double a2 = 6378135;
-			double b = 6356750;
+			double equatorialRadius = 6378135;
+			double polarRadius = 6356750;
 
-			double sqkm = System.Math.Pow(a2 * a2 * System.Math.Cos(lat1 / 180 * System.Math.PI), 2) + System.Math.Pow(b * b * System.Math.Sin(lat1 / 180 * System.Math.PI), 2);
-			double ls = System.Math.Pow(a2 * System.Math.Cos(lat1 / 180 * System.Math.PI), 2) + System.Math.Pow(b * System.Math.Sin(lat1 / 180 * System.Math.PI), 2);
+			double numerator = System.Math.Pow(equatorialRadius * equatorialRadius * System.Math.Cos(lat1 / 180 * System.Math.PI), 2) + System.Math.Pow(polarRadius * polarRadius * System.Math.Sin(lat1 / 180 * System.Math.PI), 2);
+			double denominator = System.Math.Pow(equatorialRadius * System.Math.Cos(lat1 / 180 * System.Math.PI), 2) + System.Math.Pow(polarRadius * System.Math.Sin(lat1 / 180 * System.Math.PI), 2);
 
 
-			return System.Math.Sqrt(sqkm / ls) * c;
+			return System.Math.Sqrt(numerator / denominator) * c;
 		}
 
 		public async void SendLog(global::Android.Locations.Location currentLocation)
@@ -548,10 +548,10 @@ namespace driverNavigationApp.Android.Services
 				dtDateTime = dtDateTime.AddMilliseconds(currentLocation.Time).ToLocalTime();
 				if (dtDateTime.Day != DateTime.Now.Day)
 				{
-					int mmu = dtDateTime.Day - DateTime.Now.Day;
+					int dayDifference = dtDateTime.Day - DateTime.Now.Day;
 					// AddDays returns a new value and the result is discarded, so dtDateTime does
 					// not change here.
-					dtDateTime.AddDays(mmu);
+					dtDateTime.AddDays(dayDifference);
 				}
 				// Sent as local time in 14 digits, for example 20240102153000.
 				MyTrackLog.TimeStamp = dtDateTime.ToString("yyyyMMddHHmmss");

@@ -131,7 +131,7 @@ namespace driverNavigationApp.Droid.Services
             System.Threading.Tasks.Task.Factory.StartNew(() =>
                     {
                         var progress = 0;
-                        int j = timeOut;
+                        int startTimeout = timeOut;
                         int timeout = timeOut;
                         // This is integer division, so a timeout under 100 gives incr 0 and the
                         // loop never sleeps.
@@ -159,7 +159,7 @@ namespace driverNavigationApp.Droid.Services
                             // Ticks fall on whole seconds and one second after the start. With
                             // 3000 ms the 90 ms steps never land on a whole second, so 2010 and
                             // 1020 (steps 11 and 22) stand in for 2 s and 1 s.
-                            if (timeOut == 2010 || timeOut == 1020 || (timeOut % 1000 == 0) || timeOut == (j - 1000) )
+                            if (timeOut == 2010 || timeOut == 1020 || (timeOut % 1000 == 0) || timeOut == (startTimeout - 1000) )
                             {
                                 AndHUD.Shared.setTimer(timeOut);
                                 System.Threading.Tasks.Task.Factory.StartNew(() => {
@@ -196,14 +196,14 @@ namespace driverNavigationApp.Droid.Services
        
                 lock (DriverNavigationApp.AppService.DecodeMessage.jobProcessLock)
                 {
-                int j = DriverNavigationApp.App.SecondsToShow;
+                int timeLeft = DriverNavigationApp.App.SecondsToShow;
                     int timeout = 200;
                     int ticktime = 1000;
                     if (header.Equals("Arrived Auto-Initiated") || header.Equals("POB Auto-initiated"))
                     {
                         // For auto headers, 15000 - 150k first becomes a multiple of 1050 at
                         // 14700. It then repeats every seven waits, so a tick plays every 1050 ms.
-                        j = 15000;
+                        timeLeft = 15000;
                         timeout = 150;
                         ticktime = 1050;
                     }
@@ -211,11 +211,11 @@ namespace driverNavigationApp.Droid.Services
                     // reset to 0 at the end.
                     var progress = DriverNavigationApp.App.counterProgress;
 
-                    while (j >= 0 && continueProcess)
+                    while (timeLeft >= 0 && continueProcess)
                     {
 
                         action(progress);
-                        if ((j % ticktime == 0))
+                        if ((timeLeft % ticktime == 0))
                         {
                             if (header.Equals("Arrived Auto-Initiated") || header.Equals("POB Auto-initiated"))
                             {
@@ -226,21 +226,21 @@ namespace driverNavigationApp.Droid.Services
                                 MainActivity._newJobF.Start();
                             }
 
-                            AndHUD.Shared.setTimer(j);
+                            AndHUD.Shared.setTimer(timeLeft);
                         }
                         // The event is never set, so WaitOne just blocks for timeout ms.
                         using System.Threading.ManualResetEvent _pauseEvent = new System.Threading.ManualResetEvent(false);
 
                         _pauseEvent.WaitOne(timeout);
-                        j -= timeout;
+                        timeLeft -= timeout;
 
                         progress++;
                     }
                     AndHUD.Shared.Dismiss(Forms.Context);
-                    // The loop exits with j below zero when it runs out. Then arrival or pickup is
+                    // The loop exits with timeLeft below zero when it runs out. Then arrival or pickup is
                     // auto-confirmed through the first ActionList entry, or the offer is refused.
-                    // A cancel with j above zero only logs the auto case, or accepts the offer.
-                    if (j <= 0)
+                    // A cancel with timeLeft above zero only logs the auto case, or accepts the offer.
+                    if (timeLeft <= 0)
                     {
                         if (header.Equals("Arrived Auto-Initiated"))
                         {
