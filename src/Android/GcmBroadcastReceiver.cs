@@ -198,7 +198,7 @@ namespace driverNavigationApp.Android
                             {
                                 System.Console.WriteLine("msg: " + messageBack);
 
-                                new localNotification().sendLocalNotification("Message: ", messageBack.ToString(), 1);
+                                new localNotification().sendLocalNotification("Message: ", messageBack, 1);
 
                             }
 
@@ -209,7 +209,7 @@ namespace driverNavigationApp.Android
                             //all messages in new structured interface
                             System.Console.WriteLine("control");
                             String messageBack = intent.Extras.Get(key).ToString();
-                            DependencyService.Get<IReadFiles>().addRecord("GcmBroadcastReceiver.cs" + "¦" + "+++++Control received +++++++++" + messageBack.ToString());
+                            DependencyService.Get<IReadFiles>().addRecord("GcmBroadcastReceiver.cs" + "¦" + "+++++Control received +++++++++" + messageBack);
                             // Structured control messages are decoded without a length check,
                             // unlike PMSG and TMSG.
                             new DecodeMessage().decodeMessageStructured(messageBack);

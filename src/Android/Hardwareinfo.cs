@@ -22,7 +22,6 @@ namespace driverNavigationApp.Android
 
         public async System.Threading.Tasks.Task<PlatformDetails> getDeviceHardwareAsync()
         {
-            var TempPermissions = new permissionsStatus();
             var myDevice = new PlatformDetails();
             myDevice = initiateInfo(myDevice);
 

@@ -207,7 +207,7 @@ namespace driverNavigationApp.Android
                 lng += dlng;
 
                 // For example, lat 3850000 becomes 38.5 degrees.
-                global::Android.Gms.Maps.Model.LatLng p = new global::Android.Gms.Maps.Model.LatLng((((double)lat / 1E5)), (((double)lng / 1E5)));
+                global::Android.Gms.Maps.Model.LatLng p = new global::Android.Gms.Maps.Model.LatLng(lat / 1E5, lng / 1E5);
                 polyline.Add(p);
             }
 

@@ -82,14 +82,14 @@ namespace driverNavigationApp.Android
                     // A brand-new file gets a header line before its first entry.
                     if (System.IO.File.Exists(file1))
                     {
-                        System.IO.File.AppendAllText(file1, "\r\n" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ").ToString() + saveToLog);
+                        System.IO.File.AppendAllText(file1, "\r\n" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + saveToLog);
                         System.Console.WriteLine(saveToLog);
 
                     }
                     else
                     {
                         System.IO.File.AppendAllText(file1, "_________________log start______________");
-                        System.IO.File.AppendAllText(file1, "\r\n" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ").ToString() + saveToLog);
+                        System.IO.File.AppendAllText(file1, "\r\n" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + saveToLog);
                         System.Console.WriteLine(saveToLog);
                     }
                 }
@@ -117,7 +117,7 @@ namespace driverNavigationApp.Android
             {
                 lock (locker)
                 {
-                    System.IO.File.AppendAllText(file1, (string)saveToLog);
+                    System.IO.File.AppendAllText(file1, saveToLog);
                 }
             }
             catch (Exception ex)
@@ -151,7 +151,7 @@ namespace driverNavigationApp.Android
                     {
                         dataMove();
                     }
-                    System.IO.File.AppendAllText(file1, (string)saveToLog);
+                    System.IO.File.AppendAllText(file1, saveToLog);
                 }
             }
             catch (Exception ex)
@@ -352,8 +352,7 @@ namespace driverNavigationApp.Android
                             // masks it.
                             Uri uri = new Uri(App.UploadLogFile + credentials + reason);
                             addRecord("LogWrite.cs" + "¦" + "Upload URL: " + App.UploadLogFile + uniqueCode + "&pin=****" + reason);
-                            var responsU = await request.UploadDataTaskAsync(uri, "POST", data);
-                            var response = responsU;
+                            var response = await request.UploadDataTaskAsync(uri, "POST", data);
                             reply = System.Text.Encoding.UTF8.GetString(response, 0, response.Length);
                             addRecord("LogWrite.cs" + "¦" + "1: " + reply);
 

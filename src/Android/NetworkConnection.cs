@@ -42,7 +42,6 @@ namespace driverNavigationApp.Android
         {
             bool isConnected = false;
             ConnectivityManager connectivityManager = (ConnectivityManager)Forms.Context.ApplicationContext.GetSystemService(global::Android.Content.Context.ConnectivityService);
-            NetworkInfo networkInfo = connectivityManager.ActiveNetworkInfo;
 
             if (connectivityManager.GetNetworkInfo(ConnectivityType.Wifi)?.GetState() == NetworkInfo.State.Connected)
             {  
@@ -58,7 +57,6 @@ namespace driverNavigationApp.Android
         {
             bool isConnected = false;
             ConnectivityManager connectivityManager = (ConnectivityManager)Forms.Context.ApplicationContext.GetSystemService(global::Android.Content.Context.ConnectivityService);
-            NetworkInfo networkInfo = connectivityManager.ActiveNetworkInfo;
 
             if (connectivityManager.GetNetworkInfo(ConnectivityType.Mobile)?.GetState() == NetworkInfo.State.Connected)
             {  

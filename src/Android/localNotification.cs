@@ -67,7 +67,7 @@ namespace driverNavigationApp.Android
                    .SetContentTitle(DriverNavigationApp.AppService.languageResourses.AppResources.locNotif_JobStrats + App.jobID)
                    .SetContentText(AlertBody)
                    .SetVibrate(new long[] { 1000, 1000, 1000 })
-                   .SetLights((int)global::Android.Graphics.Color.Red, 3000, 3000)
+                   .SetLights(global::Android.Graphics.Color.Red, 3000, 3000)
                    .SetStyle(new AndroidNotification.BigTextStyle()
                         .BigText(AlertBody)
                         .SetBigContentTitle(DriverNavigationApp.AppService.languageResourses.AppResources.locNotif_JobStrats + App.jobID));

@@ -13,11 +13,9 @@ namespace driverNavigationApp.Droid
         /// </summary>
         string IGetSQLitePath.GetSQLitePath(string dbFileName)
         {
-            var sqliteFilename = dbFileName;
-
             string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
-            var path = System.IO.Path.Combine(documentsPath,sqliteFilename);
+            var path = System.IO.Path.Combine(documentsPath,dbFileName);
 
             if (!System.IO.File.Exists(path))
             {

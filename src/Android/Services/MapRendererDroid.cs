@@ -238,7 +238,7 @@ namespace driverNavigationApp.Android.Services
 			// The first two entries are skipped here, and the query ends with a trailing "|".
 			for (int i = 2; i < coordinates.Length; i++)
 			{
-				LatLng point = (LatLng)coordinates[i];
+				LatLng point = coordinates[i];
 				if (i == 2)
 					waypoints = "waypoints=";
 				waypoints += point.Latitude + "," + point.Longitude + "|";

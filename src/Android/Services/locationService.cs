@@ -438,7 +438,7 @@ namespace driverNavigationApp.Android.Services
 						writeLog.addRecord("locationService.cs¦___1____ Went throug 1st check________");
 						writeLog.addRecord("locationService.cs¦___2___ trackingDistance(" + trackingDistance + ") >= pointsList[i].Radius(" + pointsList[i].Radius + ") && App.POBAutodetected(" + App.POBAutodetected + ") ");
 						// Each fix counts once, however many region-1 points it is beyond.
-						if (trackingDistance >= pointsList[i].RadiusLeave && App.POBAutodetected == false && (int)pointsList[i].Region == 1 && !outsideLeaveRadius)
+						if (trackingDistance >= pointsList[i].RadiusLeave && App.POBAutodetected == false && pointsList[i].Region == 1 && !outsideLeaveRadius)
 						{
 							outsideLeaveRadius = true;
 							writeLog.addRecord("locationService.cs¦___2____ Went throug 2nd check____" + hittingOutsideRegion3Times);

@@ -132,16 +132,15 @@ namespace driverNavigationApp.Droid.Services
                     {
                         var progress = 0;
                         int startTimeout = timeOut;
-                        int timeout = timeOut;
                         // This is integer division, so a timeout under 100 gives incr 0 and the
                         // loop never sleeps.
                         int incr = timeOut / 100;
                         int chunk = 2;
-                        if(timeout == 3000)
+                        if(timeOut == 3000)
                         {
                             chunk = 3;
                         }
-                        if(timeout == 2000)
+                        if(timeOut == 2000)
                         {
                             chunk = 5;
                         }
