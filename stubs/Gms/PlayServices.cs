@@ -76,6 +76,7 @@ namespace Android.Gms.Location
 
     public class LocationRequest : Java.Lang.Object
     {
+        public const int PriorityHighAccuracy = 100;
         public int Priority { get; private set; }
         public long Interval { get; private set; }
         public long FastestInterval { get; private set; }

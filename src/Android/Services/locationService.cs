@@ -234,9 +234,7 @@ namespace driverNavigationApp.Android.Services
 			if (GoogleApiClient.IsConnected)
 			{
 				gpsLight = true;
-				// 100 is the high-accuracy priority value.
-				int priority = 100/*LocationRequest.PriorityHighAccuracy*/;
-				locRequest.SetPriority(priority);
+				locRequest.SetPriority(LocationRequest.PriorityHighAccuracy);
 				locRequest.SetFastestInterval(1000 * 30);  // Extended in case PowerSave is on.
 				locRequest.SetInterval(1000 * 60);
 				LocationServices.FusedLocationApi.RequestLocationUpdates(GoogleApiClient, locRequest, this);
@@ -263,8 +261,7 @@ namespace driverNavigationApp.Android.Services
 			if (GoogleApiClient.IsConnected)
 			{
 				gpsLight = false;
-				int priority = 100/*LocationRequest.PriorityHighAccuracy*/;
-				locRequest.SetPriority(priority);
+				locRequest.SetPriority(LocationRequest.PriorityHighAccuracy);
 				locRequest.SetFastestInterval(1000 * 15);  // Extended in case PowerSave is on.
 				locRequest.SetInterval(1000 * 15);
 				LocationServices.FusedLocationApi.RequestLocationUpdates(GoogleApiClient, locRequest, this);
