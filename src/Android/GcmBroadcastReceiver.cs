@@ -130,7 +130,7 @@ namespace driverNavigationApp.Android
                 Intent mainIntent = new Intent(context, typeof(MainActivity));
                 mainIntent.SetFlags(ActivityFlags.NewTask);
                 PendingIntent pendingIntent = PendingIntent.GetActivity(context, 1001, mainIntent, PendingIntentFlags.UpdateCurrent);
-                Notification notificationA = new Notification.Builder(context)
+                Notification notification = new Notification.Builder(context)
                     .SetContentIntent(pendingIntent)
                     .SetContentTitle("Status change received")
                     .SetContentText("Please open the app to check the details")
@@ -142,7 +142,7 @@ namespace driverNavigationApp.Android
                 var notManager = GetSystemService(NotificationService) as NotificationManager;
                 // The fixed id 1253 means repeated messages replace one notification rather than
                 // stacking.
-                notManager.Notify(1253, notificationA);
+                notManager.Notify(1253, notification);
                 return;
             }
 

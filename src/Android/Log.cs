@@ -203,13 +203,13 @@ namespace driverNavigationApp.Android
         public void checkSize()
         {
 
-            string[] lines = File.ReadAllText(file1).Split(' ');
-            if (lines.Length >= 50000)
+            string[] words = File.ReadAllText(file1).Split(' ');
+            if (words.Length >= 50000)
             {
                 update = "";
-                for (var i = lines.Length - 50000; i < lines.Length; i++)
+                for (var i = words.Length - 50000; i < words.Length; i++)
                 {
-                    update = update + lines[i] + " ";
+                    update = update + words[i] + " ";
                 }
                 File.WriteAllText(file1, update);
             }

@@ -134,43 +134,43 @@ namespace driverNavigationApp.Android.Services
 
 
 
-						MarkerOptions options = new MarkerOptions();
-						options.SetPosition(Coordinates[i]); // координаты начальные (задаём с интернета)
-						options.SetTitle(start);
-						options.SetSnippet(startLabel);
+						MarkerOptions startOptions = new MarkerOptions();
+						startOptions.SetPosition(Coordinates[i]); // координаты начальные (задаём с интернета)
+						startOptions.SetTitle(start);
+						startOptions.SetSnippet(startLabel);
 
 
 
-						MarkerOptions options1 = new MarkerOptions();
-						options1.SetPosition(Coordinates[i + 1]); // координаты начальные (задаём с интернета)
-						options1.SetTitle(finish);
-						options1.SetSnippet(finishLabel);
+						MarkerOptions finishOptions = new MarkerOptions();
+						finishOptions.SetPosition(Coordinates[i + 1]); // координаты начальные (задаём с интернета)
+						finishOptions.SetTitle(finish);
+						finishOptions.SetSnippet(finishLabel);
 
 						// Drawable names are a colour prefix followed by a letter: red for A–Z by
 						// index, then blue once the index passes 25. Each name is looked up by
 						// reflection, so a missing drawable throws here.
 						if (i < 25)
 						{
-							options.InvokeIcon(BitmapDescriptorFactory.FromResource((int)typeof(Resource.Drawable).GetField("red_Marker" + alphabet[i].ToString()).GetValue(null)));
+							startOptions.InvokeIcon(BitmapDescriptorFactory.FromResource((int)typeof(Resource.Drawable).GetField("red_Marker" + alphabet[i].ToString()).GetValue(null)));
 
-							options1.InvokeIcon(BitmapDescriptorFactory.FromResource((int)typeof(Resource.Drawable).GetField("red_Marker" + alphabet[i + 1].ToString()).GetValue(null)));
+							finishOptions.InvokeIcon(BitmapDescriptorFactory.FromResource((int)typeof(Resource.Drawable).GetField("red_Marker" + alphabet[i + 1].ToString()).GetValue(null)));
 						}
 						else if (i < 51)
 						{
-							options.InvokeIcon(BitmapDescriptorFactory.FromResource((int)typeof(Resource.Drawable).GetField("blue_Marker" + alphabet[i - 26].ToString()).GetValue(null)));
+							startOptions.InvokeIcon(BitmapDescriptorFactory.FromResource((int)typeof(Resource.Drawable).GetField("blue_Marker" + alphabet[i - 26].ToString()).GetValue(null)));
 
-							options1.InvokeIcon(BitmapDescriptorFactory.FromResource((int)typeof(Resource.Drawable).GetField("blue_Marker" + alphabet[i + 1 - 26].ToString()).GetValue(null)));
+							finishOptions.InvokeIcon(BitmapDescriptorFactory.FromResource((int)typeof(Resource.Drawable).GetField("blue_Marker" + alphabet[i + 1 - 26].ToString()).GetValue(null)));
 						}
 						else
 						{
-							options.InvokeIcon(BitmapDescriptorFactory.FromResource((int)typeof(Resource.Drawable).GetField("blue_Marker" + alphabet[24].ToString()).GetValue(null)));
+							startOptions.InvokeIcon(BitmapDescriptorFactory.FromResource((int)typeof(Resource.Drawable).GetField("blue_Marker" + alphabet[24].ToString()).GetValue(null)));
 
-							options1.InvokeIcon(BitmapDescriptorFactory.FromResource((int)typeof(Resource.Drawable).GetField("blue_Marker" + alphabet[25].ToString()).GetValue(null)));
+							finishOptions.InvokeIcon(BitmapDescriptorFactory.FromResource((int)typeof(Resource.Drawable).GetField("blue_Marker" + alphabet[25].ToString()).GetValue(null)));
 
 						}
 
-						map.AddMarker(options);
-						map.AddMarker(options1);
+						map.AddMarker(startOptions);
+						map.AddMarker(finishOptions);
 
 
 

@@ -42,12 +42,12 @@ namespace driverNavigationApp.Android.Services.AlertDialogs
 			try{
 				CurrentDialog = new Dialog(Forms.Context, Resource.Style.Theme_Dialog_Alert);
                 global::Android.Views.View content = ((LayoutInflater)Forms.Context.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.dialogmenualert, null);
-                TextView headerLayout = content.FindViewById<TextView>(Resource.Id.messageHeader_TextBox);
+                TextView header_TextBox = content.FindViewById<TextView>(Resource.Id.messageHeader_TextBox);
                 TextView body_TextBox = content.FindViewById<TextView>(Resource.Id.message_TextBox);
                 global::Android.Widget.Button AcceptButton = content.FindViewById<global::Android.Widget.Button>(Resource.Id.button1);
 
 
-				headerLayout.Text = header;
+				header_TextBox.Text = header;
 				body_TextBox.Text = body;
 				AcceptButton.Text = Accept;
                 CurrentDialog.SetContentView(content);
@@ -93,13 +93,13 @@ namespace driverNavigationApp.Android.Services.AlertDialogs
             {
                 CurrentDialog = new Dialog(Forms.Context, Resource.Style.Theme_Dialog_Alert);
                 global::Android.Views.View content = ((LayoutInflater)Forms.Context.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.dialogmenualert2, null);
-                TextView headerLayout = content.FindViewById<TextView>(Resource.Id.messageHeader_TextBox);
+                TextView header_TextBox = content.FindViewById<TextView>(Resource.Id.messageHeader_TextBox);
                 TextView body_TextBox = content.FindViewById<TextView>(Resource.Id.message_TextBox);
                 global::Android.Widget.Button AcceptButton = content.FindViewById<global::Android.Widget.Button>(Resource.Id.button1);
                 global::Android.Widget.Button DeclineButton = content.FindViewById<global::Android.Widget.Button>(Resource.Id.buttonDecline);
 
 
-                headerLayout.Text = header;
+                header_TextBox.Text = header;
                 body_TextBox.Text = body;
                 AcceptButton.Text = Accept;
                 DeclineButton.Text = Decline;

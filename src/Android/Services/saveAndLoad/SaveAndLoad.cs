@@ -18,7 +18,7 @@ namespace driverNavigationApp.Android.Services.saveAndLoad
 
         public string SaveFile(string filename, byte[] fileBody)
         {
-            string directory = System.IO.Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), filename);
+            string filePath = System.IO.Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), filename);
             // On API 23 and later this starts a location permission check but never awaits it, so
             // the write below does not wait for it and does not depend on its result.
             if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.M)
@@ -35,8 +35,8 @@ namespace driverNavigationApp.Android.Services.saveAndLoad
             }
             // Overwrites any existing file of the same name. An exception from the write reaches
             // the caller.
-            File.WriteAllBytes(directory, fileBody);
-            return directory;
+            File.WriteAllBytes(filePath, fileBody);
+            return filePath;
         }
 
         /// <summary>
