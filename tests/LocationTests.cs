@@ -237,16 +237,26 @@ namespace DriverNavigationApp.Tests
             activity = AppHost.Launch(db => db.InsertAll(new object[] { new jobDetails { infoToDisplay = "Airport" }, new jobPoint { Lat = 51.5, Lng = -0.1, Region = 1 }, new jobPoint { Lat = 51.6, Lng = -0.2, Region = 1 }, new jobPoint { Lat = 51.7, Lng = -0.3, Region = 1 } }));
             Assert.Equal(new[] { ("Start", "red_MarkerA"), ("Point 1", "red_MarkerB"), ("Finish", "red_MarkerC") }, Markers(activity).Select(m => (m.title, m.icon)));
 
-            // Jobs pushed after the launch: the map made with no points is disposed with the old screen.
-            activity = AppHost.Launch();
-            GrantLocation();
-            Push(Control);
-            Location.getCurrentLocation("test");
-            Assert.True(AppHost.WaitFor(() => AppHost.Log.Contains("Android Location task N:") && mapChangeNotificatior.routeLine != null));
-            var shown = ((Android.Gms.Maps.MapView)activity.Renderers.OfType<MapRendererDroid>().Single().Control).Map;
-            Assert.Contains(shown.Polylines, p => p == mapChangeNotificatior.routeLine);
-            Assert.Contains(shown.Polylines, p => p.Color == Android.Graphics.Color.Aqua.ToArgb() && p.Points.Select(c => c.Latitude).SequenceEqual(new[] { 51.5, 51.6 }));
-            Location.stopTracking("test");
+            // Jobs pushed after the launch, also after a close with back and a reopen: the maps made with no points are
+            // disposed with the old screen or detached with the destroyed activity.
+            foreach (bool reopen in new[] { false, true })
+            {
+                activity = AppHost.Launch();
+                if (reopen)
+                {
+                    Host.Destroy(Host.Current);
+                    activity = (Xamarin.Forms.Platform.Android.FormsApplicationActivity)Host.Start();
+                }
+                GrantLocation();
+                Push(Control);
+                Location.getCurrentLocation("test");
+                Assert.True(AppHost.WaitFor(() => AppHost.Log.Contains("Android Location task N:") && mapChangeNotificatior.routeLine != null));
+                Assert.DoesNotContain("Android Location task failed", AppHost.Log);
+                var shown = ((Android.Gms.Maps.MapView)activity.Renderers.OfType<MapRendererDroid>().Single().Control).Map;
+                Assert.Contains(shown.Polylines, p => p == mapChangeNotificatior.routeLine);
+                Assert.Contains(shown.Polylines, p => p.Color == Android.Graphics.Color.Aqua.ToArgb() && p.Points.Select(c => c.Latitude).SequenceEqual(new[] { 51.5, 51.6 }));
+                Location.stopTracking("test");
+            }
         }
 
         [Fact]

@@ -38,6 +38,10 @@ namespace Android.Views
 
         public T FindViewById<T>(int id) where T : View => (T)FindView(id);
         internal virtual View FindView(int id) => Id == id ? this : null;
+
+        /// <summary>Called as the window's views are taken down, as when the activity is destroyed.</summary>
+        protected virtual void OnDetachedFromWindow() { }
+        internal void DetachFromWindow() => OnDetachedFromWindow();
     }
 
     public class ViewGroup : View

@@ -175,6 +175,14 @@ namespace Xamarin.Forms.Platform.Android
             }
             (renderer as IDisposable)?.Dispose();
         }
+
+        /// <summary>Android detaches the window's views; Xamarin.Forms disposes no renderer here.</summary>
+        protected internal override void OnDestroy()
+        {
+            base.OnDestroy();
+            lock (Renderers)
+                foreach (var renderer in Renderers) ((global::Android.Views.View)renderer).DetachFromWindow();
+        }
     }
 }
 

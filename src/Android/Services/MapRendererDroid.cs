@@ -208,6 +208,12 @@ namespace driverNavigationApp.Android.Services
 			base.Dispose(disposing);
 		}
 
+		protected override void OnDetachedFromWindow()
+		{
+			mapChangeNotificatior.regionProprtyChanged -= mapChangeNotificatior_regionProprtyChanged;
+			base.OnDetachedFromWindow();
+		}
+
 		/// <summary>
 		/// Reads the first two marked points, so it needs at least two marked points from
 		/// OnElementChanged; otherwise they are out of range.
