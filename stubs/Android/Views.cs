@@ -40,8 +40,7 @@ namespace Android.Views
         internal virtual View FindView(int id) => Id == id ? this : null;
 
         /// <summary>Called as the window's views are taken down, as when the activity is destroyed.</summary>
-        protected virtual void OnDetachedFromWindow() { }
-        internal void DetachFromWindow() => OnDetachedFromWindow();
+        protected internal virtual void OnDetachedFromWindow() { }
     }
 
     public class ViewGroup : View

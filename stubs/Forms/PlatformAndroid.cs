@@ -181,7 +181,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             base.OnDestroy();
             lock (Renderers)
-                foreach (var renderer in Renderers) ((global::Android.Views.View)renderer).DetachFromWindow();
+                foreach (var renderer in Renderers) ((global::Android.Views.View)renderer).OnDetachedFromWindow();
         }
     }
 }
